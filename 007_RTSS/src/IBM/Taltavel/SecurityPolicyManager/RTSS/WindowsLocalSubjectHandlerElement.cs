@@ -1,0 +1,9 @@
+using System.Configuration;
+
+namespace IBM.Taltavel.SecurityPolicyManager.RTSS
+{
+    public class WindowsLocalSubjectHandlerElement: ConfigurationElement
+    {
+        
+    }
+}
