@@ -5,7 +5,6 @@ using System.Web;
 using System.Web.Configuration;
 using System.Xml.Serialization;
 using IBM.Taltavel.SecurityPolicyManager.MOSS.Trace;
-using IBM.Taltavel.SecurityPolicyManager.MOSS.Config;
 
 namespace IBM.Taltavel.SecurityPolicyManager.MOSS.Deployer
 {

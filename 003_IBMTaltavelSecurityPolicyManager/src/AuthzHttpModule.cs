@@ -42,8 +42,8 @@ public AuthzHttpModule()
 			_authzClient = new AuthorizationClient();
             
             // AttributeHandlers for resource and service attributes
-            _authzClient.evaluationContext.AddAttributeHandler(EvaluationContext.Section.RESOURCE, new ResourceAttributeHandler());
-            _authzClient.evaluationContext.AddAttributeHandler(EvaluationContext.Section.ACTION, new ActionAttributeHandler());
+            _authzClient.evaluationContext.AddAttributeHandler(EvaluationContext.Section.Resource, new ResourceAttributeHandler());
+            _authzClient.evaluationContext.AddAttributeHandler(EvaluationContext.Section.Action, new ActionAttributeHandler());
 			
 			AddFilteredItems();
         }
@@ -246,7 +246,7 @@ public AuthzHttpModule()
             if (spContext == null)
                 LogEvent("RecourceAttributeHandler.GetAttributeValues(): SPContext is null");
 
-            string requestUrl = ((object[])context.GetAttributeValues(EvaluationContext.Section.RESOURCE, "urn:oasis:names:tc:xacml:1.0:resource:resource-id"))[0].ToString();
+            string requestUrl = ((object[])context.GetAttributeValues(EvaluationContext.Section.Resource, "urn:oasis:names:tc:xacml:1.0:resource:resource-id"))[0].ToString();
 
             if (attributeId.Equals(SITE_ID))
             {
@@ -422,7 +422,7 @@ public AuthzHttpModule()
             SPContext spContext = SPContext.GetContext(HttpContext.Current);
             if (attributeId.Equals(ACTION))
             {
-                string httpAction = ((object[])context.GetAttributeValues(EvaluationContext.Section.ACTION, "urn:oasis:names:tc:xacml:1.0:action:action-id"))[0].ToString();
+                string httpAction = ((object[])context.GetAttributeValues(EvaluationContext.Section.Action, "urn:oasis:names:tc:xacml:1.0:action:action-id"))[0].ToString();
 
                 LogEvent("ActionAttributeHandler.GetAttributeValues(): HTTP Action is " + httpAction);
 
@@ -432,7 +432,7 @@ public AuthzHttpModule()
 
                 if (spContext.List != null)
                 {
-                    string resource = ((object[])context.GetAttributeValues(EvaluationContext.Section.RESOURCE, "urn:oasis:names:tc:xacml:1.0:resource:resource-id"))[0].ToString().ToLowerInvariant();
+                    string resource = ((object[])context.GetAttributeValues(EvaluationContext.Section.Resource, "urn:oasis:names:tc:xacml:1.0:resource:resource-id"))[0].ToString().ToLowerInvariant();
 
                     // check for Upload, Delete, Checkin
                     if (resource.Contains("_layouts/Upload.aspx".ToLowerInvariant()))
@@ -480,7 +480,7 @@ public AuthzHttpModule()
                                         break;
                                     case (PAGETYPE.PAGE_DISPLAYFORM):
                                         LogEvent("ActionAttributeHandler.GetAttributeValues(): Found a Display Form");
-                                        object[] o1 = context.GetAttributeValues(EvaluationContext.Section.ACTION, "urn:oasis:names:tc:xacml:1.0:action:action-id");
+                                        object[] o1 = context.GetAttributeValues(EvaluationContext.Section.Action, "urn:oasis:names:tc:xacml:1.0:action:action-id");
                                         if (o1[0].Equals("POST"))
                                         {
                                             tspmAction = ("DELETE");

@@ -116,6 +116,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.MOSS.Trace
 
         public static void RemoveLog()
         {
+            new WindowsEventLog().RemoveLog();
         }
   
     }

@@ -4,7 +4,6 @@ using System.Web.UI.WebControls;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.WebControls;
 using Microsoft.SharePoint.Administration;
-using Microsoft.SharePoint.Security;
 using System.Xml;
 using System.Text;
 using Microsoft.SharePoint.Utilities;

@@ -3,6 +3,8 @@ using System.CodeDom.Compiler;
 using System.ServiceModel;
 using System.Xml.Serialization;
 
+namespace IBM.Taltavel.SecurityPolicyManager.RTSS.Client.SVCProxyPDPReference
+{
 [GeneratedCode("System.ServiceModel", "3.0.0.0")]
 [ServiceContract(Namespace = "http://xacml.ws.authz.rtssTraceSource.tscc.vendor.example/rtssTraceSource/AuthzService",
     ConfigurationName = "AuthzService")]
@@ -165,4 +167,5 @@ public enum ItemsChoiceType3
     RetrievalMethod,
     SPKIData,
     X509Data,
+}
 }

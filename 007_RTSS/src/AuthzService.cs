@@ -1,8 +1,11 @@
+namespace IBM.Taltavel.SecurityPolicyManager.RTSS.Client.SVCProxyPDPReference
+{
 [System.Diagnostics.DebuggerStepThroughAttribute()]
 [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "3.0.0.0")]
 [System.ServiceModel.MessageContractAttribute(IsWrapped=false)]
 public class EvaluateXACMLResponse {
     
+    [System.Xml.Serialization.XmlArrayAttribute(Namespace="urn:oasis:names:tc:xacml:2.0:context:schema:os")]
     [System.Xml.Serialization.XmlArrayItemAttribute("Result", IsNullable=false)]
     [System.ServiceModel.MessageBodyMemberAttribute(Namespace="urn:oasis:names:tc:xacml:2.0:context:schema:os", Order=0)]
     public ResultType[] Response;
@@ -53,6 +56,7 @@ public class EvaluateSAMLResponse {
 public class EvaluateEntitlementsRequest {
     
     [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://security.taltavel.ibm.com/schemas/entitlements", Order=0)]
+    [System.Xml.Serialization.XmlElementAttribute(Namespace="http://security.taltavel.ibm.com/schemas/entitlements")]
     public EntitlementRequestType EntitlementRequest;
     
     public EvaluateEntitlementsRequest() {
@@ -69,6 +73,7 @@ public class EvaluateEntitlementsRequest {
 public class EvaluateEntitlementsResponse {
     
     [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://security.taltavel.ibm.com/schemas/entitlements", Order=0)]
+    [System.Xml.Serialization.XmlElementAttribute(Namespace="http://security.taltavel.ibm.com/schemas/entitlements")]
     public EntitlementResponseType EntitlementResponse;
     
     public EvaluateEntitlementsResponse() {
@@ -137,4 +142,5 @@ public class AuthzServiceClient : System.ServiceModel.ClientBase<AuthzService>, 
         EvaluateEntitlementsResponse retVal = ((AuthzService)(this)).EvaluateEntitlements(inValue);
         return retVal.EntitlementResponse;
     }
+}
 }

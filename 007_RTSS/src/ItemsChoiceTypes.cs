@@ -1,6 +1,8 @@
 using System;
 using System.Xml.Serialization;
 
+namespace IBM.Taltavel.SecurityPolicyManager.RTSS.Client.SVCProxyPDPReference
+{
 [Serializable]
 [XmlType(Namespace = "urn:oasis:xacml:2.0:saml:protocol:schema:os", IncludeInSchema = false)]
 [System.CodeDom.Compiler.GeneratedCode("svcutil", "3.0.4506.2152")]
@@ -68,4 +70,5 @@ public enum ItemsChoiceType9
 	AuthnContextClassRef,
 	[XmlEnum("urn:oasis:names:tc:SAML:2.0:assertion:AuthnContextDeclRef")]
 	AuthnContextDeclRef,
+}
 }

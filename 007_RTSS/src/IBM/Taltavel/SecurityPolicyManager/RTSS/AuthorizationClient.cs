@@ -8,6 +8,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
     using System.Security.Cryptography.X509Certificates;
     using System.Text;
     using System.Xml;
+    using IBM.Taltavel.SecurityPolicyManager.RTSS.Client.SVCProxyPDPReference;
     
     public class AuthorizationClient
     {
@@ -131,6 +132,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
                     {
                         handlerType = Type.GetType(thisSection.SubjectHandler.Custom.AssemblyType, true);
                     }
+                    this.evaluationContext.SubjectHandler = (SubjectHandler)Activator.CreateInstance(handlerType);
                 }
 
                 if (thisSection.AttributeHandlers.ElementInformation.IsPresent)
@@ -500,7 +502,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
                         AttributeType b = this.createAttribute(AuthorizationClient.ATTR_SUBJECT_ID, AuthorizationClient.DATA_TYPE_X500NAME, null, subject.Name);
                         newList.Add(b);
                     }
-                    catch (System.Security.Cryptography.CryptographicException e)
+                    catch (Exception e) when (e is System.Security.Cryptography.CryptographicException || e is FormatException)
                     {
                         rtssTraceSource.TraceEvent(TraceEventType.Error, 210, "Invalid X500 Distinguished Name: " + subjectId + "\n" + e.Message);
                     }
@@ -520,7 +522,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
                             AttributeType b = this.createAttribute(AuthorizationClient.ATTR_GROUP_ID, AuthorizationClient.DATA_TYPE_X500NAME, null, subject.Name);
                             newList.Add(b);
                         }
-                        catch (System.Security.Cryptography.CryptographicException e)
+                        catch (Exception e) when (e is System.Security.Cryptography.CryptographicException || e is FormatException)
                         {
                             rtssTraceSource.TraceEvent(TraceEventType.Error, 210, "Invalid X500 Distinguished Name: " + group + "\n" + e.Message);
                         }

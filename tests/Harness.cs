@@ -1,0 +1,138 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Web;
+using System.Web.Hosting;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+    /// <summary>Runs code in a new application domain whose configuration file holds the given XML, as a web application's worker has its web.config.</summary>
+    public class Domain : MarshalByRefObject
+    {
+        public static object Run(string configuration, Func<object[], object> code, params object[] args)
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "web.config"), configuration);
+            Process.Start("ln", "-s " + AppDomain.CurrentDomain.BaseDirectory + " " + Path.Combine(folder, "bin")).WaitForExit();
+            Domain inside = (Domain)ApplicationHost.CreateApplicationHost(typeof(Domain), "/", folder);
+            try
+            {
+                return inside.Invoke(code, args);
+            }
+            finally
+            {
+                AppDomain.Unload(inside.Current);
+                Directory.Delete(folder, true);
+            }
+        }
+
+        public AppDomain Current { get { return AppDomain.CurrentDomain; } }
+
+        public object Invoke(Func<object[], object> code, object[] args)
+        {
+            try
+            {
+                return code(args);
+            }
+            finally
+            {
+                Thread.CurrentPrincipal = null;
+                HttpContext.Current = null;
+            }
+        }
+
+        /// <summary>A configuration with an RTSS section holding the given elements and the WCF endpoint of a decision point on the port.</summary>
+        public static string RtssConfiguration(int port, string rtss, string extra = "")
+        {
+            return "<?xml version='1.0'?><configuration><configSections>"
+                + "<section name='RTSS.AuthorizationClient' type='IBM.Taltavel.SecurityPolicyManager.RTSS.AuthzClientConfigSection, IBM.Taltavel.SecurityPolicyManager.RTSS.Client' />"
+                + "</configSections><RTSS.AuthorizationClient><EndpointConfiguration Name='AuthzServiceSOAP' />" + rtss + "</RTSS.AuthorizationClient>"
+                + "<system.serviceModel><client><endpoint name='AuthzServiceSOAP' address='http://127.0.0.1:" + port
+                + "/rtss/authz/services/AuthzService' binding='basicHttpBinding' contract='AuthzService' /></client></system.serviceModel>"
+                + extra + "</configuration>";
+        }
+
+        /// <summary>Makes an ASP.NET request context with the given URL, method and headers the current one.</summary>
+        public static void SetRequest(string url, string method, params string[] headers)
+        {
+            HttpContext.Current = new HttpContext(new Request(new Uri(url), method, headers));
+        }
+
+        class Request : SimpleWorkerRequest
+        {
+            readonly Uri url;
+            readonly string method;
+            readonly string[][] headers;
+
+            public Request(Uri url, string method, string[] headers) : base(url.AbsolutePath.TrimStart('/'), url.Query.TrimStart('?'), TextWriter.Null)
+            {
+                this.url = url;
+                this.method = method;
+                this.headers = new string[headers.Length / 2][];
+                for (int i = 0; i < headers.Length; i += 2)
+                {
+                    this.headers[i / 2] = new[] { headers[i], headers[i + 1] };
+                }
+            }
+
+            public override string GetHttpVerbName() { return method; }
+            public override string GetServerName() { return url.Host; }
+            public override int GetLocalPort() { return url.Port; }
+            public override string GetLocalAddress() { return "127.0.0.1"; }
+            public override string[][] GetUnknownRequestHeaders() { return headers; }
+            public override string GetKnownRequestHeader(int index) { return index == HeaderHost ? url.Authority : null; }
+        }
+    }
+
+    /// <summary>The policy decision point stand-in, run on a free port with a policy file of the test's own.</summary>
+    public sealed class DecisionPoint : IDisposable
+    {
+        public readonly int Port = FreePort();
+        public readonly string PolicyFile = Path.GetTempFileName();
+        private readonly Process process;
+
+        public DecisionPoint()
+        {
+            process = Process.Start(new ProcessStartInfo("mono", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PolicyDecisionPoint.exe") + " " + Port + " " + PolicyFile)
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+            });
+            process.StandardOutput.ReadLine();
+        }
+
+        public void Policy(params string[] rules)
+        {
+            File.WriteAllLines(PolicyFile, rules);
+        }
+
+        /// <summary>The next decision the stand-in printed.</summary>
+        public string Printed()
+        {
+            return process.StandardOutput.ReadLine();
+        }
+
+        public static int FreePort()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        public void Dispose()
+        {
+            process.Kill();
+            process.WaitForExit();
+            File.Delete(PolicyFile);
+        }
+    }
+}
