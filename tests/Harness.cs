@@ -135,4 +135,47 @@ namespace Tests
             File.Delete(PolicyFile);
         }
     }
+
+    /// <summary>A copy of the sample farm, named in SPFARM, with an event log of its own.</summary>
+    public sealed class Farm : IDisposable
+    {
+        public static readonly string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../.."));
+        public const string Url = "http://127.0.0.1:8090/";
+        public readonly string Folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+
+        public Farm()
+        {
+            Process.Start("cp", "-r " + Path.Combine(Root, "stubs/farm") + " " + Folder).WaitForExit();
+            Environment.SetEnvironmentVariable("SPFARM", Path.Combine(Folder, "farm.xml"));
+            Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + Path.Combine(Folder, "eventlog"));
+        }
+
+        public static string Feature(string part)
+        {
+            return Path.Combine(Root, part, "Feature.xml");
+        }
+
+        public string WebConfig
+        {
+            get { return Path.Combine(Folder, "webapp", "web.config"); }
+        }
+
+        /// <summary>Runs installutil on a built part, as an administrator installs its event sources.</summary>
+        public static void InstallUtil(string assembly)
+        {
+            Process installutil = Process.Start(new ProcessStartInfo("mono", "/usr/lib/mono/4.5/installutil.exe " + assembly)
+            {
+                WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory,
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+            });
+            installutil.StandardOutput.ReadToEnd();
+            installutil.WaitForExit();
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(Folder, true);
+        }
+    }
 }

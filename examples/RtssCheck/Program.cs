@@ -40,7 +40,7 @@ public static class Program
         }
         catch (Exception e)
         {
-            Console.Error.WriteLine(e);
+            Console.Error.WriteLine(e.GetType().Name + ": " + e.Message);
             return 1;
         }
         return 0;

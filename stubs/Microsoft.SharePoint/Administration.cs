@@ -202,7 +202,7 @@ namespace Microsoft.SharePoint.Administration
         public string Url { get { return (string)Element.Attribute("Url"); } }
         public string PhysicalPath { get { return farm.MapPath((string)Element.Attribute("Path")); } }
 
-        internal XElement Element
+        public XElement Element
         {
             get { return farm.Root.Elements("WebApplication").First(e => (Guid)e.Attribute("Id") == Id); }
         }
@@ -237,12 +237,12 @@ namespace Microsoft.SharePoint.Administration
 
         public void Update()
         {
-            Collection<SPWebConfigModification> mods = WebConfigModifications;
+            List<XElement> mods = WebConfigModifications.Select(m => new XElement("WebConfigModification",
+                new XAttribute("Path", m.Path), new XAttribute("Name", m.Name), new XAttribute("Sequence", m.Sequence),
+                new XAttribute("Owner", m.Owner), new XAttribute("Type", m.Type), m.Value == null ? null : new XAttribute("Value", m.Value))).ToList();
             XElement element = Element;
             element.Elements("WebConfigModification").Remove();
-            element.AddFirst(mods.Select(m => new XElement("WebConfigModification",
-                new XAttribute("Path", m.Path), new XAttribute("Name", m.Name), new XAttribute("Sequence", m.Sequence),
-                new XAttribute("Owner", m.Owner), new XAttribute("Type", m.Type), new XAttribute("Value", m.Value))));
+            element.AddFirst(mods);
             farm.Save();
         }
     }

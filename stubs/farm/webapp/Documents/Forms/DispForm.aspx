@@ -1,0 +1,2 @@
+<%@ Page Language="C#" %>
+<html><body><h1>Documents: DispForm</h1><p>Item <%: Request.QueryString["ID"] %></p></body></html>

@@ -1,0 +1,2 @@
+<%@ Page Language="C#" %>
+<html><body><h1>Documents: EditForm</h1><p>Item <%: Request.QueryString["ID"] %></p></body></html>
