@@ -150,6 +150,13 @@ namespace Tests
             Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + Path.Combine(Folder, "eventlog"));
         }
 
+        /// <summary>An event log of the test's own, with the enforcement point's event sources installed.</summary>
+        public static void EventSources()
+        {
+            Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()));
+            InstallUtil("IBM.Taltavel.SecurityPolicyManager.MOSS.Deployer.dll");
+        }
+
         public static string Feature(string part)
         {
             return Path.Combine(Root, part, "Feature.xml");
@@ -176,6 +183,36 @@ namespace Tests
         public void Dispose()
         {
             Directory.Delete(Folder, true);
+        }
+    }
+
+    /// <summary>The directory stand-in, started on a free port for the test run and named in DIRECTORY_URL.</summary>
+    public sealed class DirectoryServer : IDisposable
+    {
+        public readonly int Port = DecisionPoint.FreePort();
+        private readonly string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+
+        public DirectoryServer()
+        {
+            Script("start.sh", Port + " " + folder);
+            Environment.SetEnvironmentVariable("DIRECTORY_URL", "LDAP://127.0.0.1:" + Port + "/dc=example,dc=com");
+        }
+
+        private static void Script(string name, string args)
+        {
+            Process script = Process.Start(new ProcessStartInfo("bash", Path.Combine(Farm.Root, "stubs/directory", name) + " " + args)
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+            });
+            script.StandardOutput.ReadToEnd();
+            script.WaitForExit();
+        }
+
+        public void Dispose()
+        {
+            Script("stop.sh", folder);
+            Directory.Delete(folder, true);
         }
     }
 }
