@@ -1,5 +1,7 @@
 // Stand-in for SharePoint's administration page controls (Microsoft.SharePoint.WebControls).
 using System;
+using System.Collections.Specialized;
+using System.Web.UI;
 using System.Web.UI.WebControls;
 using Microsoft.SharePoint.Administration;
 
@@ -25,42 +27,64 @@ namespace Microsoft.SharePoint.WebControls
     }
 
     /// <summary>Lists the farm's web applications; raises ContextChange when one is chosen or another is.</summary>
-    public class WebApplicationSelector : CompositeControl
+    public class WebApplicationSelector : WebControl, IPostBackDataHandler
     {
-        private DropDownList list;
-
         public event EventHandler ContextChange;
+
+        private string Selected
+        {
+            get { return (string)ViewState["Selected"] ?? string.Empty; }
+            set { ViewState["Selected"] = value; }
+        }
 
         public SPWebApplication CurrentItem
         {
-            get
+            get { return Selected.Length == 0 ? null : SPFarm.Local.GetWebApplication(new Guid(Selected)); }
+        }
+
+        public bool LoadPostData(string postDataKey, NameValueCollection postCollection)
+        {
+            string posted = postCollection[postDataKey] ?? string.Empty;
+            if (posted == Selected)
             {
-                EnsureChildControls();
-                return string.IsNullOrEmpty(list.SelectedValue) ? null : SPFarm.Local.GetWebApplication(new Guid(list.SelectedValue));
+                return false;
+            }
+            Selected = posted;
+            return true;
+        }
+
+        public void RaisePostDataChangedEvent()
+        {
+            if (ContextChange != null)
+            {
+                ContextChange(this, EventArgs.Empty);
             }
         }
 
-        protected override void CreateChildControls()
+        protected override void Render(HtmlTextWriter writer)
         {
-            list = new DropDownList();
-            list.ID = "WebApplications";
-            list.AutoPostBack = true;
-            list.SelectedIndexChanged += delegate(object sender, EventArgs e)
+            writer.AddAttribute(HtmlTextWriterAttribute.Id, ClientID);
+            writer.AddAttribute(HtmlTextWriterAttribute.Name, UniqueID);
+            writer.AddAttribute("onchange", Page.ClientScript.GetPostBackEventReference(this, string.Empty));
+            writer.RenderBeginTag(HtmlTextWriterTag.Select);
+            Option(writer, string.Empty, "(choose a web application)");
+            foreach (SPWebApplication app in SPFarm.Local.WebApplications)
             {
-                if (ContextChange != null)
-                {
-                    ContextChange(this, e);
-                }
-            };
-            if (Page == null || !Page.IsPostBack)
-            {
-                list.Items.Add(new ListItem("(choose a web application)", string.Empty));
-                foreach (SPWebApplication app in SPFarm.Local.WebApplications)
-                {
-                    list.Items.Add(new ListItem(app.Name + " - " + app.Url, app.Id.ToString()));
-                }
+                Option(writer, app.Id.ToString(), app.Name + " - " + app.Url);
             }
-            Controls.Add(list);
+            writer.RenderEndTag();
+        }
+
+        private void Option(HtmlTextWriter writer, string value, string text)
+        {
+            writer.AddAttribute(HtmlTextWriterAttribute.Value, value);
+            if (value == Selected)
+            {
+                writer.AddAttribute(HtmlTextWriterAttribute.Selected, "selected");
+            }
+            writer.RenderBeginTag(HtmlTextWriterTag.Option);
+            writer.WriteEncodedText(text);
+            writer.RenderEndTag();
         }
     }
 
