@@ -23,7 +23,6 @@ cat > "$run/env" <<ENV
 export SPFARM=$run/farm/farm.xml
 export MONO_EVENTLOG_TYPE=local:$run/eventlog
 export DIRECTORY_URL=LDAP://127.0.0.1:3890/dc=example,dc=com
-export MONO_IOMAP=all
 ENV
 . "$run/env"
 (cd stubs/SharePoint.Admin/bin/Debug && for part in MOSS.Deployer Providers.Deployer; do

@@ -85,7 +85,7 @@ namespace PolicyDecisionPoint
                 Request request = new Request(body.Element(Context + "Request"));
                 string asked = request.ToString();
                 List<string> permitted = new List<string>();
-                foreach (string resource in Rules(policy).Where(r => r[0] == "Permit" && !r[3].EndsWith("*")).Select(r => r[3]).Distinct())
+                foreach (string resource in Rules(policy).Where(r => r[0] == "Permit" && Matches(r[1], request.Values("ContextId")) && !r[3].EndsWith("*")).Select(r => r[3]).Distinct())
                 {
                     request.Set(ResourceId, resource);
                     if (Decide(policy, request) == "Permit")
