@@ -215,12 +215,13 @@ namespace Tests
                 {
                     Assert.True(EventLog.SourceExists(source), source);
                 }
-                Domain.Run("<configuration />", a =>
+                object deployment = Domain.Run("<configuration>" + listeners.Replace("SharePoint PEP", "SharePoint Deployment") + "</configuration>", a =>
                 {
                     Features.Install((string)a[0]);
                     Features.Uninstall((string)a[0]);
-                    return null;
+                    return Recorder.Events.ToArray();
                 }, Farm.Feature(EnforcementPoint));
+                Assert.Equal(new[] { "SharePoint Deployment Verbose 0 FeatureReceiver.FeatureInstalled(): 1.0.02.0", "SharePoint Deployment Verbose 0 FeatureReceiver.FeatureUninstalling(): 1.0.02.0" }, deployment);
                 Assert.False(EventLog.Exists("Taltavel Security Policy Manager"));
             }
         }

@@ -3,6 +3,7 @@
 // context, feature and item event receivers, and elevated code.
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
 using System.Web;
 using System.Xml.Linq;
@@ -104,35 +105,20 @@ namespace Microsoft.SharePoint
         }
     }
 
-    public class SPListCollection : IEnumerable<SPList>
+    public class SPListCollection : ReadOnlyCollection<SPList>
     {
-        private readonly List<SPList> lists;
-
-        internal SPListCollection(List<SPList> lists)
+        internal SPListCollection(IList<SPList> lists) : base(lists)
         {
-            this.lists = lists;
         }
 
         public SPList this[Guid id]
         {
-            get { return lists.First(l => l.ID == id); }
+            get { return this.First(l => l.ID == id); }
         }
 
         public SPList this[string title]
         {
-            get { return lists.First(l => string.Equals(l.Title, title, StringComparison.OrdinalIgnoreCase)); }
-        }
-
-        public int Count { get { return lists.Count; } }
-
-        public IEnumerator<SPList> GetEnumerator()
-        {
-            return lists.GetEnumerator();
-        }
-
-        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
+            get { return this.First(l => string.Equals(l.Title, title, StringComparison.OrdinalIgnoreCase)); }
         }
     }
 
@@ -166,25 +152,10 @@ namespace Microsoft.SharePoint
         }
     }
 
-    public class SPFormCollection : IEnumerable<SPForm>
+    public class SPFormCollection : ReadOnlyCollection<SPForm>
     {
-        private readonly List<SPForm> forms;
-
-        internal SPFormCollection(List<SPForm> forms)
+        internal SPFormCollection(IList<SPForm> forms) : base(forms)
         {
-            this.forms = forms;
-        }
-
-        public int Count { get { return forms.Count; } }
-
-        public IEnumerator<SPForm> GetEnumerator()
-        {
-            return forms.GetEnumerator();
-        }
-
-        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
         }
     }
 
