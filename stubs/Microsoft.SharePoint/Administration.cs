@@ -13,6 +13,7 @@ namespace Microsoft.SharePoint.Administration
 {
     public class SPFarm
     {
+        private static readonly object Sync = new object();
         private static SPFarm local;
         private readonly Dictionary<Guid, SPWebApplication> webApplications = new Dictionary<Guid, SPWebApplication>();
         private DateTime stamp;
@@ -39,7 +40,7 @@ namespace Microsoft.SharePoint.Administration
                 {
                     throw new InvalidOperationException("SPFARM does not name a farm file.");
                 }
-                lock (typeof(SPFarm))
+                lock (Sync)
                 {
                     if (local == null || local.FilePath != Path.GetFullPath(path))
                     {
@@ -55,7 +56,7 @@ namespace Microsoft.SharePoint.Administration
         {
             get
             {
-                lock (typeof(SPFarm))
+                lock (Sync)
                 {
                     Refresh();
                     return Document.Root;
@@ -109,7 +110,7 @@ namespace Microsoft.SharePoint.Administration
 
         public void Save()
         {
-            lock (typeof(SPFarm))
+            lock (Sync)
             {
                 Document.Save(FilePath);
                 Remember(new FileInfo(FilePath));
