@@ -71,8 +71,9 @@ namespace PolicyDecisionPoint
         }
 
         /// <summary>The reply body for an EvaluateXACML Request or an EvaluateEntitlements EntitlementRequest.</summary>
-        public static string Answer(XElement body, string[] policy)
+        public static string Answer(XElement body, string[] policyFile)
         {
+            List<string[]> policy = Rules(policyFile);
             if (body.Name == Context + "Request")
             {
                 Request request = new Request(body);
@@ -85,7 +86,7 @@ namespace PolicyDecisionPoint
                 Request request = new Request(body.Element(Context + "Request"));
                 string asked = request.ToString();
                 List<string> permitted = new List<string>();
-                foreach (string resource in Rules(policy).Where(r => r[0] == "Permit" && Matches(r[1], request.Values("ContextId")) && !r[3].EndsWith("*")).Select(r => r[3]).Distinct())
+                foreach (string resource in policy.Where(r => r[0] == "Permit" && Matches(r[1], request.Values("ContextId")) && !r[3].EndsWith("*")).Select(r => r[3]).Distinct())
                 {
                     request.Set(ResourceId, resource);
                     if (Decide(policy, request) == "Permit")
@@ -102,15 +103,15 @@ namespace PolicyDecisionPoint
             throw new InvalidDataException("unknown message " + body.Name);
         }
 
-        static IEnumerable<string[]> Rules(string[] policy)
+        static List<string[]> Rules(string[] policy)
         {
             return policy.Select(l => Regex.Matches(l.Split('#')[0], "\"[^\"]*\"|\\S+").Cast<Match>().Select(m => m.Value.Trim('"')).ToArray())
-                .Where(f => f.Length >= 5);
+                .Where(f => f.Length >= 5).ToList();
         }
 
-        static string Decide(string[] policy, Request request)
+        static string Decide(List<string[]> policy, Request request)
         {
-            foreach (string[] rule in Rules(policy))
+            foreach (string[] rule in policy)
             {
                 if (Matches(rule[1], request.Values("ContextId"))
                     && Matches(rule[2], request.Values(SubjectId).Concat(request.Values(GroupId)).Concat(request.Values(Role)))

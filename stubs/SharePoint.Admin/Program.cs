@@ -79,16 +79,13 @@ namespace SharePoint.Admin
         {
             XElement feature = Load(featureXml);
             SPFarm farm = SPFarm.Local;
-            if (Definition(farm, feature) == null)
-            {
-                throw new InvalidOperationException("The feature " + Title(feature) + " is not installed.");
-            }
+            XElement definition = Installed(farm, feature);
             if (farm.WebApplications.Any(a => Activation(a, feature) != null))
             {
                 throw new InvalidOperationException("The feature " + Title(feature) + " is still active; deactivate it first.");
             }
             Receiver(feature).FeatureUninstalling(new SPFeatureReceiverProperties());
-            Definition(farm, feature).Remove();
+            definition.Remove();
             farm.Save();
         }
 
@@ -143,6 +140,16 @@ namespace SharePoint.Admin
             return farm.Root.Elements("FeatureDefinition").FirstOrDefault(d => (Guid)d.Attribute("Id") == Id(feature));
         }
 
+        static XElement Installed(SPFarm farm, XElement feature)
+        {
+            XElement definition = Definition(farm, feature);
+            if (definition == null)
+            {
+                throw new InvalidOperationException("The feature " + Title(feature) + " is not installed.");
+            }
+            return definition;
+        }
+
         static XElement Activation(SPWebApplication app, XElement feature)
         {
             return app.Element.Elements("Feature").FirstOrDefault(d => (Guid)d.Attribute("Id") == Id(feature));
@@ -151,10 +158,7 @@ namespace SharePoint.Admin
         static SPWebApplication WebApplication(XElement feature, string url)
         {
             SPFarm farm = SPFarm.Local;
-            if (Definition(farm, feature) == null)
-            {
-                throw new InvalidOperationException("The feature " + Title(feature) + " is not installed.");
-            }
+            Installed(farm, feature);
             SPWebApplication app = farm.GetWebApplication(new Uri(url));
             if (app == null)
             {
