@@ -6,6 +6,14 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 top=$(pwd)
+missing=""
+for pkg in mono-complete slapd ldap-utils nginx mono-fastcgi-server4; do
+  dpkg -s "$pkg" >/dev/null 2>&1 || missing="$missing $pkg"
+done
+if [ -n "$missing" ]; then
+  apt-get update -qq
+  DEBIAN_FRONTEND=noninteractive apt-get install -y -qq $missing
+fi
 run=$top/run
 dotnet build Security.slnx -nologo -v q -clp:ErrorsOnly >/dev/null
 mkdir -p "$run/nginx"

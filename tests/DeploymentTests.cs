@@ -131,7 +131,7 @@ namespace Tests
                 object[][] settings =
                 {
                     new object[] { "pdp.example.com", 9443, true, true, "CN=pep", "FindBySubjectName", "My", "CurrentUser", true, false, "Verbose", "Error", "dc=example,dc=com", true, true, null },
-                    new object[] { "127.0.0.1", 8085, false, false, null, "FindBySubjectName", "My", "LocalMachine", false, false, "Warning", "Info", "dc=example,dc=com", false, true, null },
+                    new object[] { "127.0.0.1", 8085, false, false, null, "FindBySubjectName", "My", "LocalMachine", false, false, "Warning", "Information", "dc=example,dc=com", false, true, null },
                 };
                 foreach (object[] s in settings)
                 {

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Security.Principal;
+using System.Web;
 using System.Xml.Linq;
 using IBM.Taltavel.SecurityPolicyManager.MOSS.HttpModule;
 using IBM.Taltavel.SecurityPolicyManager.RTSS;
@@ -35,6 +37,32 @@ namespace Tests
             });
             Assert.Equal(new[] { true, true, true, true, true, true, false, false, false, false }, answers[0]);
             Assert.Equal(new[] { true, true, true, true, false, false, false }, answers[1]);
+        }
+
+        [Fact]
+        public void ModuleLeavesAPermittedRequestAloneAndRedirectsADeniedOneToAccessDenied()
+        {
+            using (Farm farm = new Farm())
+            using (DecisionPoint pdp = new DecisionPoint())
+            {
+                Farm.EventSources();
+                pdp.Policy("Permit " + Site + " alice * GET", "Deny " + Site + " bob * GET");
+                object redirects = Domain.Run(Domain.RtssConfiguration(pdp.Port, "<SubjectHandler><HTTPHeader /></SubjectHandler>"), a =>
+                {
+                    AuthzHttpModule module = new AuthzHttpModule();
+                    MethodInfo authorize = typeof(AuthzHttpModule).GetMethod("Application_AuthorizeRequest", BindingFlags.Instance | BindingFlags.NonPublic);
+                    return new[] { "alice", "bob" }.Select(user =>
+                    {
+                        Domain.SetRequest(Site + "/Documents/report.txt", "GET", "iv-user-l", user);
+                        HttpContext.Current.User = new GenericPrincipal(new GenericIdentity(user), new string[0]);
+                        HttpApplication application = new HttpApplication();
+                        typeof(HttpApplication).GetField("context", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(application, HttpContext.Current);
+                        authorize.Invoke(module, new object[] { application, EventArgs.Empty });
+                        return HttpContext.Current.Response.StatusCode + " " + HttpContext.Current.Response.RedirectLocation;
+                    }).ToArray();
+                });
+                Assert.Equal(new[] { "200 ", "302 /_layouts/AccessDenied.aspx" }, redirects);
+            }
         }
 
         /// <summary>The TSPM action the module's action handler gives a request, with the list's forms from the farm.</summary>

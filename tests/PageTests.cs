@@ -19,7 +19,7 @@ namespace Tests
                 if (field.FieldType == typeof(ListBox))
                 {
                     ListBox list = new ListBox();
-                    list.Items.Add("Off"); list.Items.Add("Error"); list.Items.Add("Warning"); list.Items.Add("Info"); list.Items.Add("Verbose");
+                    list.Items.Add("Off"); list.Items.Add("Error"); list.Items.Add("Warning"); list.Items.Add("Information"); list.Items.Add("Verbose");
                     field.SetValue(page, list);
                 }
                 else if (field.FieldType == typeof(InputFormTextBox) || field.FieldType == typeof(InputFormCheckBox) || field.FieldType == typeof(Label))
@@ -43,7 +43,7 @@ namespace Tests
         }
 
         static readonly object[] ValidEnforcementPoint = { "txtHost", "127.0.0.1", "txtPort", "8085", "txtADBaseDN", "dc=example,dc=com", "checkEnableHTTPModule", true,
-            "comboHTTPModuleLoggingLevel", "Warning", "comboItemEventReceiverLoggingLevel", "Info" };
+            "comboHTTPModuleLoggingLevel", "Warning", "comboItemEventReceiverLoggingLevel", "Information" };
 
         static object[] With(object[] valid, params object[] more)
         {

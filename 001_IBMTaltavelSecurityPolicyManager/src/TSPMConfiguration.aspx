@@ -26,11 +26,11 @@
 <SharePoint:InputFormSection ID="debugFormSection" runat="server" Title="Enforcement Point Components">
   <SharePoint:InputFormCheckBox ID="checkEnableHTTPModule" runat="server" Text="HTTP Module" AutoPostBack="true" OnCheckedChanged="checkEnableHTTPModule_OnCheckedChanged" />
   Logging Level: <asp:ListBox ID="comboHTTPModuleLoggingLevel" runat="server">
-    <asp:ListItem>Off</asp:ListItem><asp:ListItem>Error</asp:ListItem><asp:ListItem>Warning</asp:ListItem><asp:ListItem>Info</asp:ListItem><asp:ListItem>Verbose</asp:ListItem>
+    <asp:ListItem>Off</asp:ListItem><asp:ListItem>Error</asp:ListItem><asp:ListItem>Warning</asp:ListItem><asp:ListItem>Information</asp:ListItem><asp:ListItem>Verbose</asp:ListItem>
   </asp:ListBox><br />
   <SharePoint:InputFormCheckBox ID="checkEnableItemEventReceiver" runat="server" Text="Item Event Receiver" AutoPostBack="true" OnCheckedChanged="checkEnableItemEventReceiver_OnCheckedChanged" />
   Logging Level: <asp:ListBox ID="comboItemEventReceiverLoggingLevel" runat="server">
-    <asp:ListItem>Off</asp:ListItem><asp:ListItem>Error</asp:ListItem><asp:ListItem>Warning</asp:ListItem><asp:ListItem>Info</asp:ListItem><asp:ListItem>Verbose</asp:ListItem>
+    <asp:ListItem>Off</asp:ListItem><asp:ListItem>Error</asp:ListItem><asp:ListItem>Warning</asp:ListItem><asp:ListItem>Information</asp:ListItem><asp:ListItem>Verbose</asp:ListItem>
   </asp:ListBox>
 </SharePoint:InputFormSection>
 <p>

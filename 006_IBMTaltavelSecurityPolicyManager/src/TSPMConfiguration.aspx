@@ -29,7 +29,7 @@
 </SharePoint:InputFormSection>
 <SharePoint:InputFormSection ID="debugFormSection" runat="server" Title="Logging">
   Logging Level: <asp:ListBox ID="comboRoleProviderLoggingLevel" runat="server">
-    <asp:ListItem>Off</asp:ListItem><asp:ListItem>Error</asp:ListItem><asp:ListItem>Warning</asp:ListItem><asp:ListItem>Info</asp:ListItem><asp:ListItem>Verbose</asp:ListItem>
+    <asp:ListItem>Off</asp:ListItem><asp:ListItem>Error</asp:ListItem><asp:ListItem>Warning</asp:ListItem><asp:ListItem>Information</asp:ListItem><asp:ListItem>Verbose</asp:ListItem>
   </asp:ListBox>
 </SharePoint:InputFormSection>
 <p>

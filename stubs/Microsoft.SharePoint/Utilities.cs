@@ -18,7 +18,7 @@ namespace Microsoft.SharePoint.Utilities
     {
         /// <summary>
         /// Redirects to the Source query parameter (UseSource, when present), under /_layouts/
-        /// (RelativeToLayoutsPage), or to the URL; the response ends.
+        /// (RelativeToLayoutsPage), or to the URL; the response ends, and the request with it.
         /// </summary>
         public static bool Redirect(string url, SPRedirectFlags flags, HttpContext context)
         {
@@ -30,6 +30,11 @@ namespace Microsoft.SharePoint.Utilities
             else if ((flags & SPRedirectFlags.RelativeToLayoutsPage) != 0)
             {
                 url = "/_layouts/" + url;
+            }
+            if (context.ApplicationInstance != null)
+            {
+                // Mono goes on with the pipeline when a module catches the end's ThreadAbortException.
+                context.ApplicationInstance.CompleteRequest();
             }
             context.Response.Redirect(url, true);
             return true;
