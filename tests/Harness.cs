@@ -83,6 +83,12 @@ namespace Tests
             }
 
             public override string GetHttpVerbName() { return method; }
+            // As IIS does, what follows an .aspx page in the path is its path info.
+            public override string GetFilePath()
+            {
+                int page = url.AbsolutePath.IndexOf(".aspx/", StringComparison.OrdinalIgnoreCase);
+                return page < 0 ? url.AbsolutePath : url.AbsolutePath.Substring(0, page + 5);
+            }
             public override string GetServerName() { return url.Host; }
             public override int GetLocalPort() { return url.Port; }
             public override string GetLocalAddress() { return "127.0.0.1"; }

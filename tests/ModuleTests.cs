@@ -32,11 +32,11 @@ namespace Tests
                 return new object[]
                 {
                     paths.Select(p => unfiltered.Any(page => (bool)isPathForPage.Invoke(null, new object[] { p, page }))).ToArray(),
-                    new[] { "GET", "POST", "HEAD", "OPTIONS", "PUT", "DELETE", "get" }.Select(m => (bool)enforced.Invoke(module, new object[] { m })).ToArray(),
+                    new[] { "GET", "POST", "HEAD", "OPTIONS", "PUT", "DELETE", "MKCOL", "COPY", "MOVE", "PROPPATCH", "PROPFIND", "get" }.Select(m => (bool)enforced.Invoke(module, new object[] { m })).ToArray(),
                 };
             });
             Assert.Equal(new[] { true, true, true, true, true, true, false, false, false, false }, answers[0]);
-            Assert.Equal(new[] { true, true, true, true, false, false, false }, answers[1]);
+            Assert.Equal(new[] { true, true, true, true, true, true, true, true, true, true, false, false }, answers[1]);
         }
 
         [Fact]
@@ -46,14 +46,17 @@ namespace Tests
             using (DecisionPoint pdp = new DecisionPoint())
             {
                 Farm.EventSources();
-                pdp.Policy("Permit " + Site + " alice * GET", "Deny " + Site + " bob * GET");
+                pdp.Policy("Permit " + Site + " alice * GET", "Deny " + Site + " bob * GET", "Permit " + Site + " bob * * http://tspm.ibm.com/sharepoint/action=VIEW");
                 object redirects = Domain.Run(Domain.RtssConfiguration(pdp.Port, "<SubjectHandler><HTTPHeader /></SubjectHandler>"), a =>
                 {
                     AuthzHttpModule module = new AuthzHttpModule();
                     MethodInfo authorize = typeof(AuthzHttpModule).GetMethod("Application_AuthorizeRequest", BindingFlags.Instance | BindingFlags.NonPublic);
-                    return new[] { "alice", "bob" }.Select(user =>
+                    // bob's page with path info that names the access denied page, and his upload, are checked too
+                    return new[] { "alice GET report.txt", "bob GET report.txt", "bob GET Forms/EditForm.aspx/AccessDenied.aspx", "bob PUT report.txt" }.Select(request =>
                     {
-                        Domain.SetRequest(Site + "/Documents/report.txt", "GET", "iv-user-l", user);
+                        string[] parts = request.Split(' ');
+                        string user = parts[0];
+                        Domain.SetRequest(Site + "/Documents/" + parts[2], parts[1], "iv-user-l", user);
                         HttpContext.Current.User = new GenericPrincipal(new GenericIdentity(user), new string[0]);
                         HttpApplication application = new HttpApplication();
                         typeof(HttpApplication).GetField("context", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(application, HttpContext.Current);
@@ -61,7 +64,7 @@ namespace Tests
                         return HttpContext.Current.Response.StatusCode + " " + HttpContext.Current.Response.RedirectLocation;
                     }).ToArray();
                 });
-                Assert.Equal(new[] { "200 ", "302 /_layouts/AccessDenied.aspx" }, redirects);
+                Assert.Equal(new[] { "200 ", "302 /_layouts/AccessDenied.aspx", "302 /_layouts/AccessDenied.aspx", "302 /_layouts/AccessDenied.aspx" }, redirects);
             }
         }
 
@@ -103,6 +106,8 @@ namespace Tests
                 Assert.Equal("EDIT", action(Site + "/_layouts/listedit.aspx?List=" + DocumentsList, "POST"));
                 Assert.Equal("VIEW", action(Site + "/Documents/report.txt", "GET"));
                 Assert.Equal("EDIT", action(Site + "/Documents/report.txt", "POST"));
+                Assert.Equal("EDIT", action(Site + "/Documents/report.txt", "PUT"));
+                Assert.Equal("DELETE", action(Site + "/Documents/report.txt", "DELETE"));
             }
         }
     }

@@ -58,7 +58,7 @@ public AuthzHttpModule()
         {
             bool shouldEnforce = false;
 
-            // Note: HTTP_METHODS = "GET OPTIONS HEAD POST"
+            // Note: HTTP_METHODS = "GET OPTIONS HEAD POST" and WebDAV's write methods
 
             if (httpMethod.Equals("GET"))
             {
@@ -73,6 +73,11 @@ public AuthzHttpModule()
                 shouldEnforce = true;
             }
             else if (httpMethod.Equals("POST"))
+            {
+                shouldEnforce = true;
+            }
+            else if (httpMethod.Equals("PUT") || httpMethod.Equals("DELETE") || httpMethod.Equals("MKCOL")
+                || httpMethod.Equals("COPY") || httpMethod.Equals("MOVE") || httpMethod.Equals("PROPPATCH"))
             {
                 shouldEnforce = true;
             }
@@ -91,7 +96,7 @@ public AuthzHttpModule()
      	   if (shouldEnforce)
         	{
 				string requestUrl = spContext.Request.Url.ToString();
-				string requestPath = spContext.Request.Url.AbsolutePath.ToLowerInvariant();
+				string requestPath = spContext.Request.FilePath.ToLowerInvariant();
 				
 				foreach(String testPage in this.unfilteredPages)
 				{
@@ -244,7 +249,10 @@ public AuthzHttpModule()
             SPContext spContext = SPContext.GetContext(HttpContext.Current);
 
             if (spContext == null)
+            {
                 LogEvent("RecourceAttributeHandler.GetAttributeValues(): SPContext is null");
+                return null;
+            }
 
             string requestUrl = ((object[])context.GetAttributeValues(EvaluationContext.Section.Resource, "urn:oasis:names:tc:xacml:1.0:resource:resource-id"))[0].ToString();
 
@@ -427,10 +435,12 @@ public AuthzHttpModule()
                 LogEvent("ActionAttributeHandler.GetAttributeValues(): HTTP Action is " + httpAction);
 
                 string tspmAction = "VIEW";
-                if (httpAction == "POST")
+                if (httpAction == "DELETE")
+                    tspmAction = "DELETE";
+                else if (httpAction != "GET" && httpAction != "HEAD" && httpAction != "OPTIONS")
                     tspmAction = "EDIT";
 
-                if (spContext.List != null)
+                if (spContext != null && spContext.List != null)
                 {
                     string resource = ((object[])context.GetAttributeValues(EvaluationContext.Section.Resource, "urn:oasis:names:tc:xacml:1.0:resource:resource-id"))[0].ToString().ToLowerInvariant();
 
