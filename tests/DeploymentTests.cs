@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Xml;
 using IBM.Taltavel.SecurityPolicyManager.MOSS.Trace;
 using Microsoft.SharePoint;
@@ -109,7 +110,7 @@ namespace Tests
         {
             return new object[] { m.Host, m.Port, m.enableTransportSSL, m.enableClientCertAuthentication, m.clientCertFindValue, m.clientCertFindType,
                 m.clientCertFindStoreName, m.clientCertFindStoreLocation, m.ignoreCertificateNameCheck, m.ignoreCertificateRevocationListCheck,
-                m.HTTPModuleLoggingLevel, m.ItemEventReceiverLoggingLevel, m.ActiveDirectoryBaseDN, m.enableHTTPModule, m.enableItemEventReceiver, m.Message };
+                m.HTTPModuleLoggingLevel, m.ItemEventReceiverLoggingLevel, m.ActiveDirectoryBaseDN, m.enableHTTPModule, m.enableItemEventReceiver, m.Message, m.SubjectHandler };
         }
 
         [Fact]
@@ -126,12 +127,13 @@ namespace Tests
                     return null;
                 }, Farm.Feature(EnforcementPoint));
                 Assert.Equal(new object[] { "", 0, true, false, null, "FindBySubjectName", "My", "LocalMachine", false, false, "Warning", "Warning", "", true, true,
-                    "Error: Invalid configuration.  Unable to read existing configuration.  Some fields will need to be configured manually" }, (object[])Domain.Run("<configuration />", read));
+                    "Error: Invalid configuration.  Unable to read existing configuration.  Some fields will need to be configured manually", 2 }, (object[])Domain.Run("<configuration />", read));
 
                 object[][] settings =
                 {
-                    new object[] { "pdp.example.com", 9443, true, true, "CN=pep", "FindBySubjectName", "My", "CurrentUser", true, false, "Verbose", "Error", "dc=example,dc=com", true, true, null },
-                    new object[] { "127.0.0.1", 8085, false, false, null, "FindBySubjectName", "My", "LocalMachine", false, false, "Warning", "Information", "dc=example,dc=com", false, true, null },
+                    new object[] { "pdp.example.com", 9443, true, true, "CN=pep", "FindBySubjectName", "My", "CurrentUser", true, false, "Verbose", "Error", "dc=example,dc=com", true, true, null, 2 },
+                    new object[] { "127.0.0.1", 8085, false, false, null, "FindBySubjectName", "My", "LocalMachine", false, false, "Warning", "Information", "dc=example,dc=com", false, true, null, 2 },
+                    new object[] { "127.0.0.1", 8085, false, false, null, "FindBySubjectName", "My", "LocalMachine", false, false, "Warning", "Information", null, false, true, null, 1 },
                 };
                 foreach (object[] s in settings)
                 {
@@ -143,7 +145,7 @@ namespace Tests
                         m.clientCertFindValue = (string)v[4]; m.clientCertFindType = (string)v[5]; m.clientCertFindStoreName = (string)v[6];
                         m.clientCertFindStoreLocation = (string)v[7]; m.ignoreCertificateNameCheck = (bool)v[8]; m.ignoreCertificateRevocationListCheck = (bool)v[9];
                         m.HTTPModuleLoggingLevel = (string)v[10]; m.ItemEventReceiverLoggingLevel = (string)v[11]; m.ActiveDirectoryBaseDN = (string)v[12];
-                        m.enableHTTPModule = (bool)v[13]; m.enableItemEventReceiver = (bool)v[14];
+                        m.enableHTTPModule = (bool)v[13]; m.enableItemEventReceiver = (bool)v[14]; m.SubjectHandler = (int)v[16];
                         m.CommitChanges();
                         return null;
                     }, new object[] { s });
@@ -163,7 +165,7 @@ namespace Tests
                     Features.Install((string)a[0]);
                     Features.Activate((string)a[0], Farm.Url);
                     ProvidersDeployer.TSPMWebConfigManager m = ProvidersDeployer.TSPMWebConfigManager.getConfigManager(SPFarm.Local.WebApplications.Single());
-                    m.Host = "127.0.0.1"; m.Port = 8085; m.enableTransportSSL = false; m.ActiveDirectoryBaseDN = "dc=example,dc=com";
+                    m.Host = "127.0.0.1"; m.Port = 8085; m.enableTransportSSL = false; m.ActiveDirectoryBaseDN = "ou=R&D,o=O'Neil,dc=example,dc=com";
                     m.ApplicationName = "Portal Roles"; m.ElementID = "Portal"; m.RoleProviderLoggingLevel = "Verbose";
                     m.MembershipProviderName = "Accounts"; m.MembershipProviderConfig = "type=\"Accounts.Provider, Accounts\" applicationName=\"/\"";
                     m.CommitChanges();
@@ -172,12 +174,23 @@ namespace Tests
                 object[] back = (object[])Domain.Run("<configuration />", a =>
                 {
                     ProvidersDeployer.TSPMWebConfigManager m = ProvidersDeployer.TSPMWebConfigManager.getConfigManager(SPFarm.Local.WebApplications.Single());
-                    return new object[] { m.Host, m.Port, m.enableTransportSSL, m.ActiveDirectoryBaseDN, m.ApplicationName, m.ElementID, m.RoleProviderLoggingLevel,
+                    object[] settings = { m.Host, m.Port, m.enableTransportSSL, m.ActiveDirectoryBaseDN, m.ApplicationName, m.ElementID, m.RoleProviderLoggingLevel,
                         m.MembershipProviderName, m.MembershipProviderConfig, m.Message };
+                    m.SubjectHandler = ProvidersDeployer.TSPMWebConfigManager.WINDOWS_LOCAL_HANDLER;
+                    m.CommitChanges();
+                    return settings;
                 });
-                Assert.Equal(new object[] { "127.0.0.1", 8085, false, "dc=example,dc=com", "Portal Roles", "Portal", "Verbose",
+                Assert.Equal(new object[] { "127.0.0.1", 8085, false, "ou=R&D,o=O'Neil,dc=example,dc=com", "Portal Roles", "Portal", "Verbose",
                     "Accounts", "type=\"Accounts.Provider, Accounts\" applicationName=\"/\" ", null }, back);
+                // After a restart, a change committed again keeps the subject handler that was deployed.
+                Assert.Equal(ProvidersDeployer.TSPMWebConfigManager.WINDOWS_LOCAL_HANDLER, Domain.Run("<configuration />", a =>
+                {
+                    ProvidersDeployer.TSPMWebConfigManager m = ProvidersDeployer.TSPMWebConfigManager.getConfigManager(SPFarm.Local.WebApplications.Single());
+                    m.CommitChanges();
+                    return m.SubjectHandler;
+                }));
                 Assert.Empty(Missing(File.ReadAllText(farm.WebConfig),
+                    "configuration/RTSS.AuthorizationClient/SubjectHandler/WindowsLocal",
                     "configuration/system.web/roleManager[@defaultProvider='Portal Roles']/providers/add[@name='Portal Roles'][@elementID='Portal']",
                     "configuration/system.web/membership[@defaultProvider='Accounts']/providers/add[@name='Accounts'][@applicationName='/']"));
             }
@@ -211,6 +224,24 @@ namespace Tests
                     "SharePoint PEP Information 0 pep Info", "Read Only Role Provider Information 0 rorp Info",
                     "SharePoint PEP Verbose 0 pep Verbose", "Read Only Role Provider Verbose 0 rorp Verbose",
                 }, traced);
+                // Eight requests at once trace each of ten categories that have no source yet; none fails.
+                Assert.Equal(0, Domain.Run("<configuration />", a =>
+                {
+                    int failures = 0;
+                    for (int c = 0; c < 10; c++)
+                    {
+                        Barrier barrier = new Barrier(8);
+                        Thread[] requests = Enumerable.Range(0, 8).Select(i => new Thread(() =>
+                        {
+                            barrier.SignalAndWait();
+                            try { ProvidersDeployer.Trace.TSPMTraceProvider.Trace("Request " + c, TraceLevel.Warning, "at once"); }
+                            catch (Exception) { Interlocked.Increment(ref failures); }
+                        })).ToArray();
+                        Array.ForEach(requests, r => r.Start());
+                        Array.ForEach(requests, r => r.Join());
+                    }
+                    return failures;
+                }));
                 foreach (string source in new[] { "SharePoint Deployment", "SharePoint PEP", "SharePoint PEP HTTP Module", "SharePoint PEP Item Event Receiver", "Runtime Security Services Client", "Read Only Role Provider" })
                 {
                     Assert.True(EventLog.SourceExists(source), source);

@@ -80,6 +80,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.MOSS.Deployer
         /// <param name="e"></param>
         protected override void OnLoad(EventArgs e)
         {
+            base.OnLoad(e);
             try
             {
                 // If anything in this block throws, the titles stay unset and only the error text
@@ -108,6 +109,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.MOSS.Deployer
         /// <param name="e"></param>
         protected override void OnInit(EventArgs e)
         {
+            base.OnInit(e);
         }
 
         /// <summary>
@@ -337,9 +339,14 @@ namespace IBM.Taltavel.SecurityPolicyManager.MOSS.Deployer
             {
                 try
                 {
-                    // Only parseability is checked, so a value such as 0 or 99999 passes. A number
-                    // too large for int throws and is reported as non-numeric.
-                    int.Parse(txtPort.Text);
+                    // A number too large for int throws and is reported as non-numeric; one
+                    // outside 1 to 65535, such as 0 or 99999, is reported as out of range.
+                    int port = int.Parse(txtPort.Text);
+                    if (port < 1 || port > 65535)
+                    {
+                        requiredFields.Add("Port (out of range)");
+                        result = false;
+                    }
                 }
                 catch (Exception)
                 {

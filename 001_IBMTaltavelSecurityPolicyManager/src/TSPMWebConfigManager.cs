@@ -5,6 +5,7 @@ using System.IO;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
 using System.Diagnostics;
+using System.Security;
 using IBM.Taltavel.SecurityPolicyManager.MOSS.Trace;
 using System.Xml;
 
@@ -169,18 +170,21 @@ namespace IBM.Taltavel.SecurityPolicyManager.MOSS.Deployer
 		public static TSPMWebConfigManager getConfigManager(SPWebApplication webApp)
 		{
             // Instances are cached per web application Id for the life of the process. State read
-            // in the constructor is not refreshed on later calls, and the dictionary has no
-            // locking.
+            // in the constructor is not refreshed on later calls; the dictionary is read and filled
+            // under its own lock.
             string id = webApp.Id.ToString();
-            if (_instances.ContainsKey(id))
+            lock (_instances)
             {
-                return _instances[id];
-            }
-            else
-            {
-                TSPMWebConfigManager manager = new TSPMWebConfigManager(webApp);
-                _instances.Add(id, manager);
-                return manager;
+                if (_instances.ContainsKey(id))
+                {
+                    return _instances[id];
+                }
+                else
+                {
+                    TSPMWebConfigManager manager = new TSPMWebConfigManager(webApp);
+                    _instances.Add(id, manager);
+                    return manager;
+                }
             }
 		}
 
@@ -311,6 +315,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.MOSS.Deployer
                     }
                     else if (mod.Name.Equals("ActiveDirectory"))
                     {
+                        SubjectHandler = ACTIVE_DIRECTORY_HANDLER;
                         try
                         {
                             // TryGetValue writes straight into the field. If BaseDN is absent, the
@@ -321,6 +326,14 @@ namespace IBM.Taltavel.SecurityPolicyManager.MOSS.Deployer
                         {
                             Message = CONFIG_READ_ERROR;
                         }
+                    }
+                    else if (mod.Name.Equals("WindowsLocal"))
+                    {
+                        SubjectHandler = WINDOWS_LOCAL_HANDLER;
+                    }
+                    else if (mod.Name.Equals("RolePrincipal"))
+                    {
+                        SubjectHandler = ROLE_PRINCIPAL_HANDLER;
                     }
                     else if (mod.Path.Equals("configuration/system.diagnostics/switches") && mod.Name.Equals("add[@name='SharePoint PEP HTTP Module']"))
                     {
@@ -600,7 +613,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.MOSS.Deployer
                 webConfigUpdates.Add(new WebConfigUpdateEntry("endpoint[@name='AuthzServiceSOAP']",
                                                               "configuration/system.serviceModel/client",
                                                               "<endpoint address='" +
-                                                                    BuildRTSSUrl(enableTransportSSL ? PROTOCOL_HTTPS : PROTOCOL_HTTP, Host, Port.ToString(), "/rtss/authz/services/AuthzService") +
+                                                                    BuildRTSSUrl(enableTransportSSL ? PROTOCOL_HTTPS : PROTOCOL_HTTP, SecurityElement.Escape(Host), Port.ToString(), "/rtss/authz/services/AuthzService") +
                                                                     "' binding='basicHttpBinding' " +
                                                                     "bindingConfiguration='AuthzServiceSOAP' " +
                                                                     "behaviorConfiguration='AuthzServiceSOAP' " +
@@ -664,10 +677,10 @@ namespace IBM.Taltavel.SecurityPolicyManager.MOSS.Deployer
                 {
                     webConfigUpdates.Add(new WebConfigUpdateEntry("clientCertificate",
                         "configuration/system.serviceModel/behaviors/endpointBehaviors/behavior[@name='AuthzServiceSOAP']/clientCredentials",
-                                                            "<clientCertificate findValue='" + clientCertFindValue + 
-                                                                  "' storeLocation='" + clientCertFindStoreLocation + 
-                                                                  "' storeName='" + clientCertFindStoreName + 
-                                                                  "' x509FindType='" + clientCertFindType + 
+                                                            "<clientCertificate findValue='" + SecurityElement.Escape(clientCertFindValue) + 
+                                                                  "' storeLocation='" + SecurityElement.Escape(clientCertFindStoreLocation) + 
+                                                                  "' storeName='" + SecurityElement.Escape(clientCertFindStoreName) + 
+                                                                  "' x509FindType='" + SecurityElement.Escape(clientCertFindType) + 
                                                                   "' />",
                                                               SPWebConfigModification.SPWebConfigModificationType.EnsureChildNode));
                 }
@@ -797,7 +810,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.MOSS.Deployer
                         {
                             webConfigUpdates.Add(new WebConfigUpdateEntry("ActiveDirectory",
                             "configuration/RTSS.AuthorizationClient/SubjectHandler",
-                                                                          "<ActiveDirectory BaseDN='" + ActiveDirectoryBaseDN + "' />",
+                                                                          "<ActiveDirectory BaseDN='" + SecurityElement.Escape(ActiveDirectoryBaseDN) + "' />",
                                                                           SPWebConfigModification.SPWebConfigModificationType.EnsureChildNode));
                             break;
                         }
@@ -991,7 +1004,12 @@ namespace IBM.Taltavel.SecurityPolicyManager.MOSS.Deployer
                         success = false;
                         TSPMTraceProvider.Trace(TSPMTraceProvider.DEPLOY, TraceLevel.Error, "FeatureReceiver.RegisterEventReceivers(): Exception - " + e.ToString());
                     }
+                    finally
+                    {
+                        web.Dispose();
+                    }
                 }
+                site.Dispose();
             }
             TSPMTraceProvider.Trace("SharePoint Deployment", TraceLevel.Info, "Registration of Item Event Receivers complete for Web Application " + webApp.Name+"("+webApp.Id.ToString()+")");
             return success;
@@ -1032,7 +1050,12 @@ namespace IBM.Taltavel.SecurityPolicyManager.MOSS.Deployer
                     {
                         TSPMTraceProvider.Trace(TSPMTraceProvider.DEPLOY, TraceLevel.Error, "FeatureReceiver.CheckRegisteredEventReceivers(): Exception - " + e.ToString());
                     }
+                    finally
+                    {
+                        web.Dispose();
+                    }
                 }
+                site.Dispose();
             }
             return registered;
         }
@@ -1091,7 +1114,12 @@ namespace IBM.Taltavel.SecurityPolicyManager.MOSS.Deployer
                     {
                         TSPMTraceProvider.Trace(TSPMTraceProvider.DEPLOY, TraceLevel.Error, "FeatureReceiver.DeRegisterEventReceivers(): Exception - " + e.ToString());
                     }
+                    finally
+                    {
+                        web.Dispose();
+                    }
                 }
+                site.Dispose();
             }
             TSPMTraceProvider.Trace("SharePoint Deployment", TraceLevel.Info, "Deregistration of Item Event Receivers complete for Web Application " + webApp.Name + "(" + webApp.Id.ToString() + ")");
         }

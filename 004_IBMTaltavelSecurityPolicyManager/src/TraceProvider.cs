@@ -25,6 +25,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.MOSS.Trace
         private static bool initialized = false;
         private static readonly string BUILTIN_EVENTLOG_LISTENER_NAME = "EventLogTraceListener";
         private static Hashtable sources;
+        private static readonly object sync = new object();
 
         private TSPMTraceProvider() {}
 
@@ -39,51 +40,54 @@ namespace IBM.Taltavel.SecurityPolicyManager.MOSS.Trace
             // Runs under elevated privileges so that event source registration and log writes are
             // not limited by the calling user's rights.
             SPSecurity.RunWithElevatedPrivileges(delegate() {
+                        lock (sync)
+                        {
                         
-                        if(!initialized)
-                        {
-                            Init();
-                        }
-
-                        int eventId = 0;
-                        // for an error event ID must be non-zero so that the Task Category shows up as "Error".  Otherwise the event log message shows "(0)".
-                        if (traceLevel == TraceLevel.Error ) { eventId = 100; } 
-
-                        // Hashtable returns null for a missing key, so a null result means this
-                        // category has no cached TraceSource yet.
-                        TraceSource source = (TraceSource)sources[sourceCategory];
-                        if (source == null)
-                        {
-                            source = new TraceSource(
-                                sourceCategory);
-                            // One TraceSource is cached per category for the process lifetime, so
-                            // the listener check and source registration run once per category.
-                            sources.Add(sourceCategory, source);
-
-                            bool hasBuiltInEventLogListener = false;
-
-                            foreach (TraceListener listener in source.Listeners)
+                            if(!initialized)
                             {
-                                // A listener counts only if its type name matches and the category
-                                // is already a registered event source. Otherwise source
-                                // registration runs.
-                                if (listener.GetType().Name.Equals(TSPMTraceProvider.BUILTIN_EVENTLOG_LISTENER_NAME))
-                                    if (EventLog.SourceExists(sourceCategory))
-                                        hasBuiltInEventLogListener = true;
+                                Init();
                             }
 
-                            if (!hasBuiltInEventLogListener)
-                            {
-                                // Constructed only for its side effect: the constructor runs Init,
-                                // which registers any missing event sources under the dedicated
-                                // log. The instance itself is discarded.
-                                new WindowsEventLog();
-                            }
-                        }
+                            int eventId = 0;
+                            // for an error event ID must be non-zero so that the Task Category shows up as "Error".  Otherwise the event log message shows "(0)".
+                            if (traceLevel == TraceLevel.Error ) { eventId = 100; } 
 
-                        // The event type comes from the TraceLevel mapping. The event ID is 100
-                        // for errors and 0 otherwise.
-                        source.TraceEvent(convertTraceLevelToTraceEventType(traceLevel), eventId, message);
+                            // Hashtable returns null for a missing key, so a null result means this
+                            // category has no cached TraceSource yet.
+                            TraceSource source = (TraceSource)sources[sourceCategory];
+                            if (source == null)
+                            {
+                                source = new TraceSource(
+                                    sourceCategory);
+                                // One TraceSource is cached per category for the process lifetime, so
+                                // the listener check and source registration run once per category.
+                                sources.Add(sourceCategory, source);
+
+                                bool hasBuiltInEventLogListener = false;
+
+                                foreach (TraceListener listener in source.Listeners)
+                                {
+                                    // A listener counts only if its type name matches and the category
+                                    // is already a registered event source. Otherwise source
+                                    // registration runs.
+                                    if (listener.GetType().Name.Equals(TSPMTraceProvider.BUILTIN_EVENTLOG_LISTENER_NAME))
+                                        if (EventLog.SourceExists(sourceCategory))
+                                            hasBuiltInEventLogListener = true;
+                                }
+
+                                if (!hasBuiltInEventLogListener)
+                                {
+                                    // Constructed only for its side effect: the constructor runs Init,
+                                    // which registers any missing event sources under the dedicated
+                                    // log. The instance itself is discarded.
+                                    new WindowsEventLog();
+                                }
+                            }
+
+                            // The event type comes from the TraceLevel mapping. The event ID is 100
+                            // for errors and 0 otherwise.
+                            source.TraceEvent(convertTraceLevelToTraceEventType(traceLevel), eventId, message);
+                        }
                     }
             );
         }
@@ -170,6 +174,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.MOSS.Trace
                 // With OverwriteAsNeeded, the retention-days argument is ignored. It only matters
                 // for OverwriteOlder.
                 log.ModifyOverflowPolicy(defaultOverflowAction, defaultRetentionDays);
+                log.Dispose();
 
                 // Writes through "SharePoint PEP", which the loop above has just registered, so
                 // the source exists at this point.

@@ -87,6 +87,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.Providers.MOSS.Deployer
 
         protected override void OnLoad(EventArgs e)
         {
+            base.OnLoad(e);
             try
             {
                 PageTitle = "Taltavel Security Policy Manager Role Provider Configuration";
@@ -104,6 +105,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.Providers.MOSS.Deployer
 
         protected override void OnInit(EventArgs e)
         {
+            base.OnInit(e);
         }
 
         /// <summary>
@@ -265,9 +267,14 @@ namespace IBM.Taltavel.SecurityPolicyManager.Providers.MOSS.Deployer
             {
                 try
                 {
-                    // int.Parse rejects blanks and values outside the Int32 range, but it accepts
-                    // zero and negative numbers.
-                    int.Parse(txtPort.Text);
+                    // int.Parse rejects blanks and values outside the Int32 range; a port outside
+                    // 1 to 65535, such as zero or a negative number, is reported as out of range.
+                    int port = int.Parse(txtPort.Text);
+                    if (port < 1 || port > 65535)
+                    {
+                        errorMessages.Add("Port (out of range)");
+                        formIsValid = false;
+                    }
                 }
                 catch (Exception)
                 {

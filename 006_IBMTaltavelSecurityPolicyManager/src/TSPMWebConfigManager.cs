@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Diagnostics;
+using System.Security;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -39,8 +40,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.Providers.MOSS.Deployer
         
         /// <summary>
         /// This cache is keyed by web application Id and is never cleared, so a manager and its
-        /// fields last for the whole process. The Dictionary has no lock, so concurrent first calls
-        /// for the same Id can race.
+        /// fields last for the whole process. It is read and filled under its own lock.
         /// </summary>
         private static Dictionary<String, TSPMWebConfigManager> _instances = new Dictionary<String, TSPMWebConfigManager>();
 
@@ -54,13 +54,16 @@ namespace IBM.Taltavel.SecurityPolicyManager.Providers.MOSS.Deployer
         {
             // reuse existing WebConfigManagers, since we only have one instance of this class per WebApplication
             String id = webApp.Id.ToString();
-            if (_instances.ContainsKey(id))
+            lock (_instances)
             {
-                return _instances[id];
+                if (_instances.ContainsKey(id))
+                {
+                    return _instances[id];
+                }
+                TSPMWebConfigManager newInstance = new TSPMWebConfigManager(webApp);
+                _instances.Add(id, newInstance);
+                return newInstance;
             }
-            TSPMWebConfigManager newInstance = new TSPMWebConfigManager(webApp);
-            _instances.Add(id, newInstance);
-            return newInstance;
         }
 
         // RTSS parameters
@@ -231,6 +234,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.Providers.MOSS.Deployer
                     }
                     else if (mod.Name.Equals("ActiveDirectory"))
                     {
+                        SubjectHandler = ACTIVE_DIRECTORY_HANDLER;
                         try
                         {
                             attributes.TryGetValue("BaseDN", out ActiveDirectoryBaseDN);
@@ -239,6 +243,14 @@ namespace IBM.Taltavel.SecurityPolicyManager.Providers.MOSS.Deployer
                         {
                             Message = CONFIG_READ_ERROR;
                         }
+                    }
+                    else if (mod.Name.Equals("WindowsLocal"))
+                    {
+                        SubjectHandler = WINDOWS_LOCAL_HANDLER;
+                    }
+                    else if (mod.Name.Equals("RolePrincipal"))
+                    {
+                        SubjectHandler = ROLE_PRINCIPAL_HANDLER;
                     }
                     else if (mod.Path.Equals("configuration/system.diagnostics/switches") && mod.Name.Equals("add[@name='Read Only Role Provider']"))
                     {
@@ -319,14 +331,14 @@ namespace IBM.Taltavel.SecurityPolicyManager.Providers.MOSS.Deployer
                             StringBuilder configLine = new StringBuilder();
                             // Everything except "name" is gathered back into a single attribute
                             // string. Example: attributes {name=M, a=1, b=2} give the string a="1"
-                            // b="2" with a trailing space, in dictionary order. DoModifications
-                            // then swaps the double quotes for single quotes when it writes them
-                            // back.
+                            // b="2" with a trailing space, in dictionary order, each value escaped
+                            // again for XML. DoModifications then swaps the double quotes for
+                            // single quotes when it writes them back.
                             foreach (string key in attributes.Keys)
                             {
                                 if (!key.Equals("name"))
                                 {
-                                    configLine.Append(key + "=\"" + attributes[key] + "\" ");
+                                    configLine.Append(key + "=\"" + SecurityElement.Escape(attributes[key]) + "\" ");
                                 }
                             }
                             MembershipProviderConfig = configLine.ToString();
@@ -565,7 +577,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.Providers.MOSS.Deployer
                 webConfigUpdates.Add(new WebConfigUpdateEntry(
                     "endpoint[@name='AuthzServiceSOAP']",
                     "configuration/system.serviceModel/client",
-                    "<endpoint address='" + BuildRTSSUrl(enableTransportSSL ? PROTOCOL_HTTPS : PROTOCOL_HTTP, Host, Port.ToString(), "/rtss/authz/services/AuthzService") + "' binding='basicHttpBinding' bindingConfiguration='AuthzServiceSOAP' behaviorConfiguration='AuthzServiceSOAP' contract='AuthzService' name='AuthzServiceSOAP' />",
+                    "<endpoint address='" + BuildRTSSUrl(enableTransportSSL ? PROTOCOL_HTTPS : PROTOCOL_HTTP, SecurityElement.Escape(Host), Port.ToString(), "/rtss/authz/services/AuthzService") + "' binding='basicHttpBinding' bindingConfiguration='AuthzServiceSOAP' behaviorConfiguration='AuthzServiceSOAP' contract='AuthzService' name='AuthzServiceSOAP' />",
                     SPWebConfigModification.SPWebConfigModificationType.EnsureChildNode
                 ));
 
@@ -642,7 +654,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.Providers.MOSS.Deployer
                     webConfigUpdates.Add(new WebConfigUpdateEntry(
                         "clientCertificate",
                         "configuration/system.serviceModel/behaviors/endpointBehaviors/behavior[@name='AuthzServiceSOAP']/clientCredentials",
-                        "<clientCertificate findValue='" + clientCertFindValue + "' storeLocation='" + clientCertFindStoreLocation + "' storeName='" + clientCertFindStoreName +"' x509FindType='" + clientCertFindType + "' />",
+                        "<clientCertificate findValue='" + SecurityElement.Escape(clientCertFindValue) + "' storeLocation='" + SecurityElement.Escape(clientCertFindStoreLocation) + "' storeName='" + SecurityElement.Escape(clientCertFindStoreName) +"' x509FindType='" + SecurityElement.Escape(clientCertFindType) + "' />",
                         SPWebConfigModification.SPWebConfigModificationType.EnsureChildNode
                     ));
                 }
@@ -724,7 +736,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.Providers.MOSS.Deployer
                         webConfigUpdates.Add(new WebConfigUpdateEntry(
                             "ActiveDirectory",
                             "configuration/RTSS.AuthorizationClient/SubjectHandler",
-                            "<ActiveDirectory BaseDN='" + ActiveDirectoryBaseDN + "' />",
+                            "<ActiveDirectory BaseDN='" + SecurityElement.Escape(ActiveDirectoryBaseDN) + "' />",
                             SPWebConfigModification.SPWebConfigModificationType.EnsureChildNode
                         ));
                         break;
@@ -808,7 +820,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.Providers.MOSS.Deployer
                 webConfigUpdates.Add(new WebConfigUpdateEntry(
                     "add[@name='" + ApplicationName + "'][@type='" + RoleProviderType + "']",
                     "configuration/system.web/roleManager/providers",
-                    "<add name='" + ApplicationName + "' elementID='" + ElementID + "' type='" + RoleProviderType + "' />",
+                    "<add name='" + SecurityElement.Escape(ApplicationName) + "' elementID='" + SecurityElement.Escape(ElementID) + "' type='" + RoleProviderType + "' />",
                     SPWebConfigModification.SPWebConfigModificationType.EnsureChildNode
                 ));
 
@@ -850,7 +862,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.Providers.MOSS.Deployer
                         webConfigUpdates.Add(new WebConfigUpdateEntry(
                             "add[@name='" + MembershipProviderName + "']",
                             "configuration/system.web/membership/providers",
-                            "<add name='" + MembershipProviderName + "' />",
+                            "<add name='" + SecurityElement.Escape(MembershipProviderName) + "' />",
                             SPWebConfigModification.SPWebConfigModificationType.EnsureChildNode
                         ));
                     }
@@ -859,7 +871,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.Providers.MOSS.Deployer
                         webConfigUpdates.Add(new WebConfigUpdateEntry(
                             "add[@name='" + MembershipProviderName + "']",
                             "configuration/system.web/membership/providers",
-                            "<add name='" + MembershipProviderName + "' " + MembershipProviderConfig.Replace("\"", "'") + " />",
+                            "<add name='" + SecurityElement.Escape(MembershipProviderName) + "' " + MembershipProviderConfig.Replace("\"", "'") + " />",
                             SPWebConfigModification.SPWebConfigModificationType.EnsureChildNode
                         ));
                     }

@@ -43,6 +43,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.MOSS.Deployer.Trace
 						+ WindowsEventLog.defaultMaximumKilobytes + " KB\n" 
 						+ "\tWhen maximum log size is reached: Overwrite events as needed"
 						, EventLogEntryType.Information);
+					tmpLog.Dispose();
 				}
 			}
 			catch (Exception e) 

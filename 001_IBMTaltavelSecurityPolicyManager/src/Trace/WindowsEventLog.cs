@@ -87,6 +87,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.MOSS.Deployer.Trace
                 // The retention days value is passed to ModifyOverflowPolicy, but with
                 // OverwriteAsNeeded entries are overwritten when the log fills up.
                 tspLog.ModifyOverflowPolicy(defaultOverflowAction, defaultRetentionDays);
+                tspLog.Dispose();
                 // Log that the Policies have been set
                 EventLog.WriteEntry("SharePoint PEP", "Setting default values for log overflow:"
                     + "\n\tMaximim log size: " + defaultMaximumKilobytes + " KB"

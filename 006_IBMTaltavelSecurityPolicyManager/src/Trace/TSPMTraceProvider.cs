@@ -45,6 +45,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.Providers.MOSS.Deployer.Trace
                     logDetails.WriteEntry("Setting default values for log overflow:\n\tMaximim log size: " +
                         WindowsEventLog.defaultMaximumKilobytes + " KB\n\t" +
                         "When maximum log size is reached: Overwrite events as needed", EventLogEntryType.Information);
+                    logDetails.Dispose();
                 }
             } catch { /* We do not have admin, do nothing */ }
 
@@ -78,10 +79,11 @@ namespace IBM.Taltavel.SecurityPolicyManager.Providers.MOSS.Deployer.Trace
 
         private static bool initialized;
         /// <summary>
-        /// The table is keyed by category name. It is filled lazily and is never cleared or locked,
-        /// so it lives for the rest of the process.
+        /// The table is keyed by category name. It is filled lazily under the lock and is never
+        /// cleared, so it lives for the rest of the process.
         /// </summary>
         private static System.Collections.Hashtable sources;
+        private static readonly object sync = new object();
 
         private TSPMTraceProvider() { }
 
@@ -98,49 +100,52 @@ namespace IBM.Taltavel.SecurityPolicyManager.Providers.MOSS.Deployer.Trace
             // reach the event log under the application pool identity.
             SPSecurity.RunWithElevatedPrivileges(delegate()
             {
-                if (!initialized)
+                lock (sync)
                 {
-                    Init();
-                }
-
-                int eventID = 0;
-
-                if (traceLevel == TraceLevel.Error)
-                {
-                    // Errors are logged with event ID 100 and every other level with 0, so filters
-                    // can pick out errors by ID.
-                    eventID = 100;
-                }
-                
-                TraceSource ts = (TraceSource)sources[sourceCategory];
-                if (ts == null)
-                {
-                    
-                    // The listeners for this source come from the diagnostics configuration, keyed
-                    // by the category name.
-                    ts = new TraceSource(sourceCategory);
-                    sources.Add(sourceCategory, ts);
-
-                    bool foundEventListener = false;
-                    foreach (TraceListener tl in ts.Listeners)
+                    if (!initialized)
                     {
-                        // The check matches the listener by its type name and requires the source
-                        // to be registered already; missing either one counts as not found.
-                        if (tl.GetType().Name.Equals(BUILTIN_EVENTLOG_LISTENER_NAME) == true && 
-                                                   EventLog.SourceExists(sourceCategory))
+                        Init();
+                    }
+
+                    int eventID = 0;
+
+                    if (traceLevel == TraceLevel.Error)
+                    {
+                        // Errors are logged with event ID 100 and every other level with 0, so filters
+                        // can pick out errors by ID.
+                        eventID = 100;
+                    }
+                
+                    TraceSource ts = (TraceSource)sources[sourceCategory];
+                    if (ts == null)
+                    {
+                    
+                        // The listeners for this source come from the diagnostics configuration, keyed
+                        // by the category name.
+                        ts = new TraceSource(sourceCategory);
+                        sources.Add(sourceCategory, ts);
+
+                        bool foundEventListener = false;
+                        foreach (TraceListener tl in ts.Listeners)
                         {
-                            foundEventListener = true;
+                            // The check matches the listener by its type name and requires the source
+                            // to be registered already; missing either one counts as not found.
+                            if (tl.GetType().Name.Equals(BUILTIN_EVENTLOG_LISTENER_NAME) == true && 
+                                                       EventLog.SourceExists(sourceCategory))
+                            {
+                                foundEventListener = true;
+                            }
+                        }
+                        if (foundEventListener == false)
+                        {
+                            // We do not have admin privilages.
+                            new WindowsEventLog();
                         }
                     }
-                    if (foundEventListener == false)
-                    {
-                        // We do not have admin privilages.
-                        new WindowsEventLog();
-                    }
-                }
 
-                ts.TraceEvent(convertTraceLevelToTraceEventType(traceLevel), eventID, message);
+                    ts.TraceEvent(convertTraceLevelToTraceEventType(traceLevel), eventID, message);
             
+                }
             });
         }
 

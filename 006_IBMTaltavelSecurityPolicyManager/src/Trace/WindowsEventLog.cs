@@ -73,6 +73,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.Providers.MOSS.Deployer.Trace
           EventLog eventLog = new EventLog("Taltavel Security Policy Manager");
           eventLog.MaximumKilobytes = defaultMaximumKilobytes;
           eventLog.ModifyOverflowPolicy(defaultOverflowAction, defaultRetentionDays);
+          eventLog.Dispose();
 
           // Update the Event Viewer Log entry to reflect the new Overflow Policy
           EventLog.WriteEntry("Read Only Role Provider", "Setting default values for log overflow:" +
