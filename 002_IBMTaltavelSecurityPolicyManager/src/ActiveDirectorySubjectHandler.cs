@@ -68,9 +68,16 @@ namespace IBM.Taltavel.SecurityPolicyManager.MOSS.EventReceiver
                 logtext.AppendLine("ActiveDirectorySubjectHandler.GetGroupIds(): Groups: ");
                 foreach (IdentityReference identityRef in irCollection)
                 {
-                    // Translate can throw for a SID with no account name; the exception is not
-                    // caught here and ends the whole call.
-                    String name = identityRef.Translate(typeof(NTAccount)).Value;
+                    // A SID with no account name, such as a deleted group's, is left out.
+                    String name = null;
+                    try
+                    {
+                        name = identityRef.Translate(typeof(NTAccount)).Value;
+                    }
+                    catch (IdentityNotMappedException)
+                    {
+                        logtext.AppendLine("\tNo account name: " + identityRef.Value);
+                    }
                     if (name != null)
                     {
                         logtext.AppendLine("\tName: " + name);
@@ -128,16 +135,18 @@ namespace IBM.Taltavel.SecurityPolicyManager.MOSS.EventReceiver
                 samName = samName.Substring(pos + 1);
             try 
             {
-                DirectoryEntry entry = new DirectoryEntry("GC://" + ldapSuffix_);
-                DirectorySearcher searcher = new DirectorySearcher(entry);
-                searcher.PropertiesToLoad.Add("distinguishedName");
-                // Both values are escaped so characters like "*" or "(" in a name cannot change
-                // the filter.
-                searcher.Filter = "(&(objectclass=" + EscapeLdapFilterValue(ldapObjectclass) + ")" + "(samAccountName=" + EscapeLdapFilterValue(samName) + "))";
-                SearchResultCollection searchResults = searcher.FindAll();
-                if (searchResults != null && searchResults.Count == 1)
+                using (DirectoryEntry entry = new DirectoryEntry("GC://" + ldapSuffix_))
+                using (DirectorySearcher searcher = new DirectorySearcher(entry))
                 {
-                    return (string)searchResults[0].Properties["distinguishedName"][0];
+                    searcher.PropertiesToLoad.Add("distinguishedName");
+                    // Both values are escaped so characters like "*" or "(" in a name cannot change
+                    // the filter.
+                    searcher.Filter = "(&(objectclass=" + EscapeLdapFilterValue(ldapObjectclass) + ")" + "(samAccountName=" + EscapeLdapFilterValue(samName) + "))";
+                    using (SearchResultCollection searchResults = searcher.FindAll())
+                    if (searchResults != null && searchResults.Count == 1)
+                    {
+                        return (string)searchResults[0].Properties["distinguishedName"][0];
+                    }
                 }
             }
             catch (Exception e)

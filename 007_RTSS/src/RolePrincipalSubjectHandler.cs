@@ -63,9 +63,8 @@ public class RolePrincipalSubjectHandler : SubjectHandler
 		else
 		{
 			rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Getting Roles from Role Principal.");
-			// A direct cast, so a principal that is not a RolePrincipal throws
-			// InvalidCastException; the null check only covers an unset principal.
-			RolePrincipal current = (RolePrincipal)Thread.CurrentPrincipal;
+			// A principal that is not a RolePrincipal, like an unset one, gives no roles.
+			RolePrincipal current = Thread.CurrentPrincipal as RolePrincipal;
 
 			if (current != null)
 			{

@@ -91,8 +91,16 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
 			{
 				foreach (IdentityReference se in irc)
 				{
-					// One unresolvable SID throws and ends the group lookup for all groups.
-					string name = se.Translate(typeof(NTAccount)).Value;
+					// A SID that maps to no account name, such as a deleted group's, is left out.
+					string name = null;
+					try
+					{
+						name = se.Translate(typeof(NTAccount)).Value;
+					}
+					catch (IdentityNotMappedException)
+					{
+						rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Group " + se.Value + " has no account name.");
+					}
 
 					if (name != null)
 					{
@@ -150,21 +158,23 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
 			try
 			{
         		// Form the contextual base name
-				DirectoryEntry searchRoot = new DirectoryEntry ("GC://" + ldapSuffix_);
+				using (DirectoryEntry searchRoot = new DirectoryEntry ("GC://" + ldapSuffix_))
 
 				//Create a searcher
-				DirectorySearcher searcher = new DirectorySearcher(searchRoot);
-				// establish the attributes that the searcher will return
-				searcher.PropertiesToLoad.Add("distinguishedName");
-				// establish the filter that the searcher will use
-				searcher.Filter = "(&(objectclass="+EscapeLdapFilterValue(ldapObjectclass)+")(samAccountName="+EscapeLdapFilterValue(samName)+"))";
-                SearchResultCollection results = searcher.FindAll();
-                // Zero or several matches both give null rather than picking one.
-                if (results != null && results.Count == 1)
-                {
-                   		// Get the DN and add to DN list
-                   		distinguishedName = (String)results[0].Properties["distinguishedName"][0];
-                } 
+				using (DirectorySearcher searcher = new DirectorySearcher(searchRoot))
+				{
+					// establish the attributes that the searcher will return
+					searcher.PropertiesToLoad.Add("distinguishedName");
+					// establish the filter that the searcher will use
+					searcher.Filter = "(&(objectclass="+EscapeLdapFilterValue(ldapObjectclass)+")(samAccountName="+EscapeLdapFilterValue(samName)+"))";
+	                using (SearchResultCollection results = searcher.FindAll())
+	                // Zero or several matches both give null rather than picking one.
+	                if (results != null && results.Count == 1)
+	                {
+	                   		// Get the DN and add to DN list
+	                   		distinguishedName = (String)results[0].Properties["distinguishedName"][0];
+	                } 
+				}
 
 				rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "SAM Account Name:  " + samName + " --> DN: " + distinguishedName);
 			}

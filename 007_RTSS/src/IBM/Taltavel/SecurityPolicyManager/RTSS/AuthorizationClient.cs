@@ -451,12 +451,12 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
                         allowAccess = results[0].Decision.Equals(DecisionType.Permit);
 
                         // Writers take the SyncRoot lock. The lookup above runs outside it, so
-                        // another thread can add the same key between the check and this Add, and
-                        // Hashtable.Add throws ArgumentException on a duplicate key.
+                        // another thread may have stored a decision for the same key since the
+                        // check; the later decision replaces it.
                         lock (aznCache.SyncRoot)
                         {
                             rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Adding decision to Authorization Cache for hashcode: " + SerializeRequestType.GetHashCode(request));
-                            aznCache.Add(SerializeRequestType.GetHashCode(request), allowAccess);
+                            aznCache[SerializeRequestType.GetHashCode(request)] = allowAccess;
                         }
                     }
                 }

@@ -105,7 +105,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
                     // decode the value, e.g. slashes might be escaped as %2f
                     subjectDN = Uri.UnescapeDataString(subjectDN);
 
-                    if (!string.IsNullOrEmpty(_userDNPrefix) &&
+                    if (!string.IsNullOrEmpty(_userDNPrefix) ||
                         !string.IsNullOrEmpty(_userDNSuffix))
                     {
                         rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0,
@@ -163,7 +163,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
                         groupNames = groupDNs.Split
                             (delimiterChars, StringSplitOptions.RemoveEmptyEntries);
 
-                        if (!string.IsNullOrEmpty(_groupDNPrefix) &&
+                        if (!string.IsNullOrEmpty(_groupDNPrefix) ||
                             !string.IsNullOrEmpty(_groupDNSuffix))
                         {
                             rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0,

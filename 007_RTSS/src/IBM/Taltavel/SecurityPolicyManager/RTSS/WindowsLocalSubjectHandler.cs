@@ -60,9 +60,16 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
 				{
 					foreach (IdentityReference ir in irc)
 					{
-						// Translating a SID to an account name throws IdentityNotMappedException
-						// for an unresolvable SID, which aborts the whole call.
-						string name = ir.Translate(typeof(NTAccount)).Value;
+						// A SID that maps to no account name, such as a deleted group's, is left out.
+						string name = null;
+						try
+						{
+							name = ir.Translate(typeof(NTAccount)).Value;
+						}
+						catch (IdentityNotMappedException)
+						{
+							rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Group " + ir.Value + " has no account name.");
+						}
 
 						if (name != null)
 						{
