@@ -77,6 +77,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.Providers
         /// call to Initialize replaces the set, which drops whatever roles were cached before.
         /// </summary>
         static HashSet<string> roleCacheList;
+        static readonly object roleCacheLock = new object();
 
         #endregion
 
@@ -555,29 +556,34 @@ namespace IBM.Taltavel.SecurityPolicyManager.Providers
             //request is to cache and caching is enabled
             if (action.Equals(RoleAction.GetAllRoles) && (roleCacheLifeTime > 0))
             {
-                // Determine if cache has expired
-                if (DateTime.Now.Subtract(roleCacheCreated).TotalSeconds > roleCacheLifeTime)
+                // One request at a time checks and fills the cache. A set once handed out is never
+                // changed: an expired cache is replaced by a new empty set, not cleared.
+                lock (roleCacheLock)
                 {
-                    rorpTraceSource.TraceInformation("Role List cache expired.  Clearing.");
-                    roleCacheList.Clear();
-                    // The timestamp is reset when the cache is cleared, not when it is refilled.
-                    // The new window starts even if the fetch below fails.
-                    roleCacheCreated = DateTime.Now;
+                    // Determine if cache has expired
+                    if (DateTime.Now.Subtract(roleCacheCreated).TotalSeconds > roleCacheLifeTime)
+                    {
+                        rorpTraceSource.TraceInformation("Role List cache expired.  Clearing.");
+                        roleCacheList = new HashSet<string>();
+                        // The timestamp is reset when the cache is cleared, not when it is refilled.
+                        // The new window starts even if the fetch below fails.
+                        roleCacheCreated = DateTime.Now;
+                    }
+                    //cache is empty, fill it from TSPM
+                    if (roleCacheList.Count == 0)
+                    {
+                        rorpTraceSource.TraceInformation("Role List cache is empty.  Retrieving from TSPM.");
+                        // This replaces the shared static set with a new instance. Callers get that
+                        // same instance back: GetAllRoles copies it with ToArray, while RoleExists
+                        // reads it directly.
+                        roleCacheList = GetEntitlementsFromTSPM(action);
+                    }
+                    else
+                    {
+                        rorpTraceSource.TraceInformation("Role List cache hit");
+                    }
+                    roleList = roleCacheList;
                 }
-                //cache is empty, fill it from TSPM
-                if (roleCacheList.Count == 0)
-                {
-                    rorpTraceSource.TraceInformation("Role List cache is empty.  Retrieving from TSPM.");
-                    // This replaces the shared static set with a new instance. Callers get that
-                    // same instance back: GetAllRoles copies it with ToArray, while RoleExists
-                    // reads it directly.
-                    roleCacheList = GetEntitlementsFromTSPM(action);
-                }
-                else
-                {
-                    rorpTraceSource.TraceInformation("Role List cache hit");
-                }
-                roleList = roleCacheList;
             }
             else
             {
