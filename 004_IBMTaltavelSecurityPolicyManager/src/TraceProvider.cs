@@ -40,21 +40,22 @@ namespace IBM.Taltavel.SecurityPolicyManager.MOSS.Trace
             // Runs under elevated privileges so that event source registration and log writes are
             // not limited by the calling user's rights.
             SPSecurity.RunWithElevatedPrivileges(delegate() {
+                        int eventId = 0;
+                        // for an error event ID must be non-zero so that the Task Category shows up as "Error".  Otherwise the event log message shows "(0)".
+                        if (traceLevel == TraceLevel.Error ) { eventId = 100; } 
+
+                        // The table is set up and filled under the lock; the write below runs outside it.
+                        TraceSource source;
                         lock (sync)
                         {
-                        
                             if(!initialized)
                             {
                                 Init();
                             }
 
-                            int eventId = 0;
-                            // for an error event ID must be non-zero so that the Task Category shows up as "Error".  Otherwise the event log message shows "(0)".
-                            if (traceLevel == TraceLevel.Error ) { eventId = 100; } 
-
                             // Hashtable returns null for a missing key, so a null result means this
                             // category has no cached TraceSource yet.
-                            TraceSource source = (TraceSource)sources[sourceCategory];
+                            source = (TraceSource)sources[sourceCategory];
                             if (source == null)
                             {
                                 source = new TraceSource(
@@ -83,11 +84,11 @@ namespace IBM.Taltavel.SecurityPolicyManager.MOSS.Trace
                                     new WindowsEventLog();
                                 }
                             }
-
-                            // The event type comes from the TraceLevel mapping. The event ID is 100
-                            // for errors and 0 otherwise.
-                            source.TraceEvent(convertTraceLevelToTraceEventType(traceLevel), eventId, message);
                         }
+
+                        // The event type comes from the TraceLevel mapping. The event ID is 100
+                        // for errors and 0 otherwise.
+                        source.TraceEvent(convertTraceLevelToTraceEventType(traceLevel), eventId, message);
                     }
             );
         }

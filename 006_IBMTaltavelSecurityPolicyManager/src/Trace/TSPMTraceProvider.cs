@@ -100,6 +100,17 @@ namespace IBM.Taltavel.SecurityPolicyManager.Providers.MOSS.Deployer.Trace
             // reach the event log under the application pool identity.
             SPSecurity.RunWithElevatedPrivileges(delegate()
             {
+                int eventID = 0;
+
+                if (traceLevel == TraceLevel.Error)
+                {
+                    // Errors are logged with event ID 100 and every other level with 0, so filters
+                    // can pick out errors by ID.
+                    eventID = 100;
+                }
+
+                // The table is set up and filled under the lock; the write below runs outside it.
+                TraceSource ts;
                 lock (sync)
                 {
                     if (!initialized)
@@ -107,16 +118,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.Providers.MOSS.Deployer.Trace
                         Init();
                     }
 
-                    int eventID = 0;
-
-                    if (traceLevel == TraceLevel.Error)
-                    {
-                        // Errors are logged with event ID 100 and every other level with 0, so filters
-                        // can pick out errors by ID.
-                        eventID = 100;
-                    }
-                
-                    TraceSource ts = (TraceSource)sources[sourceCategory];
+                    ts = (TraceSource)sources[sourceCategory];
                     if (ts == null)
                     {
                     
@@ -142,10 +144,10 @@ namespace IBM.Taltavel.SecurityPolicyManager.Providers.MOSS.Deployer.Trace
                             new WindowsEventLog();
                         }
                     }
-
-                    ts.TraceEvent(convertTraceLevelToTraceEventType(traceLevel), eventID, message);
-            
                 }
+
+                ts.TraceEvent(convertTraceLevelToTraceEventType(traceLevel), eventID, message);
+            
             });
         }
 
