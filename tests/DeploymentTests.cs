@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Xml;
 using IBM.Taltavel.SecurityPolicyManager.MOSS.Trace;
 using Microsoft.SharePoint;
@@ -225,23 +224,8 @@ namespace Tests
                     "SharePoint PEP Verbose 0 pep Verbose", "Read Only Role Provider Verbose 0 rorp Verbose",
                 }, traced);
                 // Eight requests at once trace each of ten categories that have no source yet; none fails.
-                Assert.Equal(0, Domain.Run("<configuration />", a =>
-                {
-                    int failures = 0;
-                    for (int c = 0; c < 10; c++)
-                    {
-                        Barrier barrier = new Barrier(8);
-                        Thread[] requests = Enumerable.Range(0, 8).Select(i => new Thread(() =>
-                        {
-                            barrier.SignalAndWait();
-                            try { ProvidersDeployer.Trace.TSPMTraceProvider.Trace("Request " + c, TraceLevel.Warning, "at once"); }
-                            catch (Exception) { Interlocked.Increment(ref failures); }
-                        })).ToArray();
-                        Array.ForEach(requests, r => r.Start());
-                        Array.ForEach(requests, r => r.Join());
-                    }
-                    return failures;
-                }));
+                Assert.Equal(0, Domain.Run("<configuration />", a => Enumerable.Range(0, 10).Sum(c => Domain.FailuresAtOnce(Enumerable.Range(0, 8)
+                    .Select(i => (Action)(() => ProvidersDeployer.Trace.TSPMTraceProvider.Trace("Request " + c, TraceLevel.Warning, "at once"))).ToArray()))));
                 foreach (string source in new[] { "SharePoint Deployment", "SharePoint PEP", "SharePoint PEP HTTP Module", "SharePoint PEP Item Event Receiver", "Runtime Security Services Client", "Read Only Role Provider" })
                 {
                     Assert.True(EventLog.SourceExists(source), source);

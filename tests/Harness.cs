@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -34,6 +35,22 @@ namespace Tests
         }
 
         public AppDomain Current { get { return AppDomain.CurrentDomain; } }
+
+        /// <summary>Runs each call on its own thread, all released at once; how many of them threw.</summary>
+        public static int FailuresAtOnce(Action[] calls)
+        {
+            int failures = 0;
+            Barrier barrier = new Barrier(calls.Length);
+            Thread[] threads = calls.Select(call => new Thread(() =>
+            {
+                barrier.SignalAndWait();
+                try { call(); }
+                catch (Exception) { Interlocked.Increment(ref failures); }
+            })).ToArray();
+            Array.ForEach(threads, t => t.Start());
+            Array.ForEach(threads, t => t.Join());
+            return failures;
+        }
 
         public object Invoke(Func<object[], object> code, object[] args)
         {

@@ -81,20 +81,11 @@ namespace Tests
 
             // Eight requests that miss the cache at once each store their decision; none fails.
             Assert.Equal(0, Domain.Run(Domain.RtssConfiguration(pdp.Port, "<AuthorizationCache CacheLifetime='30' />" + WindowsLocal), a =>
-            {
-                int failures = 0;
-                Barrier barrier = new Barrier(8);
-                Thread[] requests = Enumerable.Range(0, 8).Select(i => ClientAs("alice")).ToList().Select(client => new Thread(() =>
+                Domain.FailuresAtOnce(Enumerable.Range(0, 8).Select(i => ClientAs("alice")).ToList().Select(client => (Action)(() =>
                 {
                     Thread.CurrentPrincipal = new GenericPrincipal(new GenericIdentity("alice"), new string[0]);
-                    barrier.SignalAndWait();
-                    try { client.IsAccessAllowed("svc", "together", "read"); }
-                    catch (Exception) { Interlocked.Increment(ref failures); }
-                })).ToArray();
-                Array.ForEach(requests, r => r.Start());
-                Array.ForEach(requests, r => r.Join());
-                return failures;
-            }));
+                    client.IsAccessAllowed("svc", "together", "read");
+                })).ToArray())));
         }
 
         [Fact]
