@@ -20,12 +20,12 @@ mkdir -p "$run/nginx"
 [ -d "$run/farm" ] || cp -r stubs/farm "$run/farm"
 rm -rf "$run/centraladmin" && cp -r stubs/centraladmin "$run/centraladmin"
 mkdir -p "$run/centraladmin/_admin/TSPM"
-cp 001_IBMTaltavelSecurityPolicyManager/src/TSPMConfiguration.aspx "$run/centraladmin/_admin/TSPM/EnforcementPoint.aspx"
-cp 006_IBMTaltavelSecurityPolicyManager/src/TSPMConfiguration.aspx "$run/centraladmin/_admin/TSPM/RoleProvider.aspx"
+cp IBM.Taltavel.SecurityPolicyManager.MOSS.Deployer/TSPMConfiguration.aspx "$run/centraladmin/_admin/TSPM/EnforcementPoint.aspx"
+cp IBM.Taltavel.SecurityPolicyManager.Providers.MOSS.Deployer/TSPMConfiguration.aspx "$run/centraladmin/_admin/TSPM/RoleProvider.aspx"
 for site in "$run/farm/webapp" "$run/centraladmin"; do
   mkdir -p "$site/bin"
-  cp stubs/SharePoint.Admin/bin/Debug/*.dll 003_IBMTaltavelSecurityPolicyManager/bin/Debug/IBM.Taltavel.SecurityPolicyManager.MOSS.HttpModule.dll \
-     005_IBMTaltavelSecurityPolicyManager/bin/Debug/IBM.Taltavel.SecurityPolicyManager.Providers.dll "$site/bin/"
+  cp stubs/SharePoint.Admin/bin/Debug/*.dll IBM.Taltavel.SecurityPolicyManager.MOSS.HttpModule/bin/Debug/IBM.Taltavel.SecurityPolicyManager.MOSS.HttpModule.dll \
+     IBM.Taltavel.SecurityPolicyManager.Providers/bin/Debug/IBM.Taltavel.SecurityPolicyManager.Providers.dll "$site/bin/"
 done
 cat > "$run/env" <<ENV
 export SPFARM=$run/farm/farm.xml

@@ -16,8 +16,8 @@ namespace Tests
 {
     public class DeploymentTests
     {
-        const string EnforcementPoint = "001_IBMTaltavelSecurityPolicyManager";
-        const string RoleProvider = "006_IBMTaltavelSecurityPolicyManager";
+        const string EnforcementPoint = "IBM.Taltavel.SecurityPolicyManager.MOSS.Deployer";
+        const string RoleProvider = "IBM.Taltavel.SecurityPolicyManager.Providers.MOSS.Deployer";
         const string Receiver = "IBM.Taltavel.SecurityPolicyManager.MOSS.EventReceiver.ItemEventReceiver";
 
         static XmlDocument Xml(string text)
