@@ -6,11 +6,11 @@ using System.Xml.Serialization;
 namespace IBM.Taltavel.SecurityPolicyManager.RTSS.Client.SVCProxyPDPReference
 {
 [GeneratedCode("System.ServiceModel", "3.0.0.0")]
-[ServiceContract(Namespace = "http://xacml.ws.authz.rtssTraceSource.tscc.vendor.example/rtssTraceSource/AuthzService",
+[ServiceContract(Namespace = "http://xacml.ws.authz.rtss.tscc.vendor.example/rtss/AuthzService",
     ConfigurationName = "AuthzService")]
 public interface AuthzService
 {
-    [OperationContract(Action = "http://xacml.ws.authz.rtssTraceSource.tscc.vendor.example/rtssTraceSource/AuthzService/XACML",
+    [OperationContract(Action = "http://xacml.ws.authz.rtss.tscc.vendor.example/rtss/AuthzService/XACML",
         ReplyAction = "*")]
     [XmlSerializerFormat]
     [ServiceKnownType(typeof(MissingAttributeDetailType))]
@@ -23,7 +23,7 @@ public interface AuthzService
     [ServiceKnownType(typeof(ExpressionType))]
     EvaluateXACMLResponse EvaluateXACML(EvaluateXACMLRequest request);
 
-    [OperationContract(Action = "http://xacml.ws.authz.rtssTraceSource.tscc.vendor.example/rtssTraceSource/AuthzService/SAML",
+    [OperationContract(Action = "http://xacml.ws.authz.rtss.tscc.vendor.example/rtss/AuthzService/SAML",
         ReplyAction = "*")]
     [XmlSerializerFormat]
     [ServiceKnownType(typeof(MissingAttributeDetailType))]
@@ -36,7 +36,7 @@ public interface AuthzService
     [ServiceKnownType(typeof(ExpressionType))]
     EvaluateSAMLResponse EvaluateSAML(EvaluateSAMLRequest request);
 
-    [OperationContract(Action = "http://xacml.ws.authz.rtssTraceSource.tscc.vendor.example/rtssTraceSource/AuthzService/Entitlements",
+    [OperationContract(Action = "http://xacml.ws.authz.rtss.tscc.vendor.example/rtss/AuthzService/Entitlements",
         ReplyAction = "*")]
     [XmlSerializerFormat]
     [ServiceKnownType(typeof(MissingAttributeDetailType))]
