@@ -163,18 +163,18 @@ namespace IBM.Taltavel.SecurityPolicyManager.MOSS.EventReceiver
                     // falls to the else branch and returns null.
                     if (ldapObjectclass.Equals("person"))
                     {
-                        UserPrincipal userPrincipal2 = UserPrincipal.FindByIdentity(principalContext, samName);
-                        if (userPrincipal2 != null)
+                        UserPrincipal userPrincipal = UserPrincipal.FindByIdentity(principalContext, samName);
+                        if (userPrincipal != null)
                         {
-                            return userPrincipal2.DistinguishedName;
+                            return userPrincipal.DistinguishedName;
                         }
                     }
                     if (ldapObjectclass.Equals("group"))
                     {
-                        GroupPrincipal userPrincipal2 = GroupPrincipal.FindByIdentity(principalContext, samName);
-                        if (userPrincipal2 != null)
+                        GroupPrincipal groupPrincipal = GroupPrincipal.FindByIdentity(principalContext, samName);
+                        if (groupPrincipal != null)
                         {
-                            return userPrincipal2.DistinguishedName;
+                            return groupPrincipal.DistinguishedName;
                         }
                     }
                     else

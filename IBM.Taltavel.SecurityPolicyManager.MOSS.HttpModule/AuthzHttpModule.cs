@@ -54,7 +54,7 @@ public AuthzHttpModule()
             application.AuthorizeRequest += new EventHandler(Application_AuthorizeRequest);            
         }
 
-        bool IsEnforcableHttpHeader(string httpMethod)
+        bool IsEnforceableHttpMethod(string httpMethod)
         {
             bool shouldEnforce = false;
 
@@ -88,22 +88,22 @@ public AuthzHttpModule()
         private void Application_AuthorizeRequest(object source, EventArgs e)
         {
 			HttpApplication application = (HttpApplication)source;
-			HttpContext spContext = application.Context;
+			HttpContext httpContext = application.Context;
 					
-			bool shouldEnforce = IsEnforcableHttpHeader(spContext.Request.HttpMethod);
+			bool shouldEnforce = IsEnforceableHttpMethod(httpContext.Request.HttpMethod);
 
 	        // if not an enforcable HTTP method exit.
      	   if (shouldEnforce)
         	{
-				string requestUrl = spContext.Request.Url.ToString();
-				string requestPath = spContext.Request.FilePath.ToLowerInvariant();
+				string requestUrl = httpContext.Request.Url.ToString();
+				string requestPath = httpContext.Request.FilePath.ToLowerInvariant();
 				
 				foreach(String testPage in this.unfilteredPages)
 				{
 					if(IsPathForPage(requestPath, testPage))
 					{
 						LogEvent("AuthzHttpModule.Application_AuthorizeRequest(): Unchecked Access allowed for " 
-							+ spContext.User.Identity.Name + " accessing " + spContext.Request.Url, TraceLevel.Verbose);
+							+ httpContext.User.Identity.Name + " accessing " + httpContext.Request.Url, TraceLevel.Verbose);
 						return;
 					}
 				}
@@ -124,23 +124,23 @@ public AuthzHttpModule()
 						// There is no way to get the SPSite URL from the HTTP request URL, other then
 						// Using the initialized MOSS object model (Ex: SPContext.Current.Site.Url).
 						// For now use the best effort approach below.
-						LogEvent("AuthzHttpModule.Application_AuthorizeRequest(): Trying to get SPSite URL from HTTP request URL  " + spContext.Request.Url
-							+ " for " + spContext.User.Identity.Name, TraceLevel.Verbose);
-						using (SPSite spSite = new SPSite(spContext.Request.Url.ToString()))
+						LogEvent("AuthzHttpModule.Application_AuthorizeRequest(): Trying to get SPSite URL from HTTP request URL  " + httpContext.Request.Url
+							+ " for " + httpContext.User.Identity.Name, TraceLevel.Verbose);
+						using (SPSite spSite = new SPSite(httpContext.Request.Url.ToString()))
 						{
 							serviceIdentifier = spSite.Url.ToString();
 						}
 					}
 					catch (Exception) 
 					{
-						LogEvent("AuthzHttpModule.Application_AuthorizeRequest(): Can't locate SPSite URL (service identifier) from HTTP request URL  " + spContext.Request.Url
-							+ " for " + spContext.User.Identity.Name + ".\nThis request will not be authorized by TSPM; native SharePoint security will be used.", TraceLevel.Info);
+						LogEvent("AuthzHttpModule.Application_AuthorizeRequest(): Can't locate SPSite URL (service identifier) from HTTP request URL  " + httpContext.Request.Url
+							+ " for " + httpContext.User.Identity.Name + ".\nThis request will not be authorized by TSPM; native SharePoint security will be used.", TraceLevel.Info);
 						return; 
 					}
 				}
 
 				try {
-					bool isAllowed = _authzClient.IsAccessAllowed(serviceIdentifier, requestUrl, spContext.Request.HttpMethod);
+					bool isAllowed = _authzClient.IsAccessAllowed(serviceIdentifier, requestUrl, httpContext.Request.HttpMethod);
 					if (!isAllowed)
 					{
 	                    // NOTE: WE CANNOT USE THE FOLLOWING SPResponse.Redirect(...) BECAUSE THE AUTHORIZATION 
@@ -148,12 +148,12 @@ public AuthzHttpModule()
 		                //       ALSO BECAUSE WE ARE RELATIVELY EARLY IN THE REQUEST http://msdn2.microsoft.com/en-us/library/bb860922.aspx
 	                   		    	
 		            LogEvent("AuthzHttpModule.Application_AuthorizeRequest(): Access Denied for " 
-						+ spContext.User.Identity.Name + " accessing " + spContext.Request.Url, TraceLevel.Warning);
-			        SPUtility.Redirect(this.SHAREPOINT_PAGE_ACCESSDENIED, SPRedirectFlags.CheckUrl | SPRedirectFlags.RelativeToLayoutsPage, spContext);
+						+ httpContext.User.Identity.Name + " accessing " + httpContext.Request.Url, TraceLevel.Warning);
+			        SPUtility.Redirect(this.SHAREPOINT_PAGE_ACCESSDENIED, SPRedirectFlags.CheckUrl | SPRedirectFlags.RelativeToLayoutsPage, httpContext);
 
 					} else {
 						LogEvent("AuthzHttpModule.Application_AuthorizeRequest(): Access allowed for " 
-							+ spContext.User.Identity.Name + " accessing " + spContext.Request.Url, TraceLevel.Info);
+							+ httpContext.User.Identity.Name + " accessing " + httpContext.Request.Url, TraceLevel.Info);
 					} 
 				} catch (System.Threading.ThreadAbortException) {
 					;
@@ -472,13 +472,13 @@ public AuthzHttpModule()
                     {
                             // if not Upload, Delete, or Checkin Globals set from the switch form types
 
-                        string s2 = resource.Substring(spContext.Site.Url.Length + 1);
+                        string siteRelativeUrl = resource.Substring(spContext.Site.Url.Length + 1);
                         LogEvent("ActionAttributeHandler.GetAttributeValues(): About to iterate through the " + spContext.List.Forms.Count + " spContext.List.Forms");
 
                         foreach (SPForm form in spContext.List.Forms)
                         {
                             // is this is a matching form
-                            if (s2.Contains(form.Url.ToLowerInvariant()))
+                            if (siteRelativeUrl.Contains(form.Url.ToLowerInvariant()))
                             {
                                 switch (form.Type)
                                 {
@@ -490,8 +490,8 @@ public AuthzHttpModule()
                                         break;
                                     case (PAGETYPE.PAGE_DISPLAYFORM):
                                         LogEvent("ActionAttributeHandler.GetAttributeValues(): Found a Display Form");
-                                        object[] o1 = context.GetAttributeValues(EvaluationContext.Section.Action, "urn:oasis:names:tc:xacml:1.0:action:action-id");
-                                        if (o1[0].Equals("POST"))
+                                        object[] actionIds = context.GetAttributeValues(EvaluationContext.Section.Action, "urn:oasis:names:tc:xacml:1.0:action:action-id");
+                                        if (actionIds[0].Equals("POST"))
                                         {
                                             tspmAction = ("DELETE");
                                             break;

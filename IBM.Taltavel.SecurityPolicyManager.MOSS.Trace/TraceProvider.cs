@@ -152,20 +152,20 @@ namespace IBM.Taltavel.SecurityPolicyManager.MOSS.Trace
             // These names must match the category constants in TSPMTraceProvider, or Trace calls
             // for a category would use a source that was never registered here.
             string[] logSources = new string [] { "SharePoint Deployment", "SharePoint PEP", "SharePoint PEP HTTP Module", "SharePoint PEP Item Event Receiver", "Runtime Security Services Client" };
-            int failCount = 0;
+            int createdCount = 0;
 
             foreach (string sLogSource in logSources)
                 if (!EventLog.SourceExists(sLogSource))
                 {
                     // create it
                     EventLog.CreateEventSource(sLogSource, "Taltavel Security Policy Manager");
-                    ++failCount;
+                    ++createdCount;
                 }
 
-            // if failCount equals the number of registered log sources, then the log didn't have any and
+            // if createdCount equals the number of registered log sources, then the log didn't have any and
             // we should apply the default values (this typically only need to happen for the first tracing infrastructure
             // initialization, but in the event that the entire log was removed, we need to re-apply the default values)
-            if (failCount == logSources.Length) 
+            if (createdCount == logSources.Length) 
             {
                 // Defaults are applied only when every source was newly created in this pass,
                 // meaning the log was just created or recreated. If some sources already existed,

@@ -368,9 +368,9 @@ namespace IBM.Taltavel.SecurityPolicyManager.Providers.MOSS.Deployer
             if (!formIsValid)
             {
                 StringBuilder errorMsgToShow = new StringBuilder("Error: Invalid values for configuration settings - ");
-                foreach (string errors in errorMessages)
+                foreach (string error in errorMessages)
                 {
-                    errorMsgToShow.Append(errors);
+                    errorMsgToShow.Append(error);
                     errorMsgToShow.Append(", ");
                 }              
                 // This never underflows, because formIsValid is false only after at least one name

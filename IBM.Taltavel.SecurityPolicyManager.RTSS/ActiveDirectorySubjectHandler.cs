@@ -59,10 +59,10 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
 			}
 
 			// Returns null when no single user matches, so the caller may get no subject.
-			string oid = ConvertSAMtoDN(subject, "person");
-			rtssTraceSource.TraceInformation("Subject is: " + oid);
+			string dn = ConvertSAMtoDN(subject, "person");
+			rtssTraceSource.TraceInformation("Subject is: " + dn);
 			rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "ActiveDirectorySubjectHandler.GetSubjectId() exit");
-			return oid;
+			return dn;
 		}
 
 		string[] SubjectHandler.GetGroupIds()
@@ -81,43 +81,43 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
 				id = new WindowsIdentity(Thread.CurrentPrincipal.Identity.Name);
 			}
 
-			string[] oidArr = null;
+			string[] groupDNs = null;
 
 			IdentityReferenceCollection irc = id.Groups;
 			//  NT SID -> SAM group name
-			List<string> sids = new List<string>();
+			List<string> dns = new List<string>();
 
 			if (irc != null)
 			{
-				foreach (IdentityReference se in irc)
+				foreach (IdentityReference identityRef in irc)
 				{
 					// A SID that maps to no account name, such as a deleted group's, is left out.
 					string name = null;
 					try
 					{
-						name = se.Translate(typeof(NTAccount)).Value;
+						name = identityRef.Translate(typeof(NTAccount)).Value;
 					}
 					catch (IdentityNotMappedException)
 					{
-						rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Group " + se.Value + " has no account name.");
+						rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Group " + identityRef.Value + " has no account name.");
 					}
 
 					if (name != null)
 					{
 						// Each group costs its own directory query, so a user in many groups means
 						// many round trips.
-						string oid = ConvertSAMtoDN(name, "group");
+						string dn = ConvertSAMtoDN(name, "group");
 
-						if (oid != null)
+						if (dn != null)
 						{
 							// Groups without a single DN match are silently dropped.
-							sids.Add(oid);
+							dns.Add(dn);
 						}
 					}
 				}
 
-				oidArr = sids.ToArray();
-				rtssTraceSource.TraceInformation("Groups are: " + string.Join(", ", oidArr));
+				groupDNs = dns.ToArray();
+				rtssTraceSource.TraceInformation("Groups are: " + string.Join(", ", groupDNs));
 			}
 			else
 			{
@@ -125,7 +125,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
 			}
 
 			rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "ActiveDirectorySubjectHandler.GetGroupIds() exit");
-			return oidArr;
+			return groupDNs;
 		}
 
 		string[] SubjectHandler.GetRoles()

@@ -67,7 +67,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
             this.doc = new XmlDocument();
             this.requestingMachine = new SubjectType();
             this.evaluationContext = new EvaluationContext();
-            this.requestingMachine = this.createRequestingMaching("Unidentified");
+            this.requestingMachine = this.createRequestingMachine("Unidentified");
             Object section = ConfigurationManager.GetSection("RTSS.AuthorizationClient");
             if (section != null)
             {
@@ -145,7 +145,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
                         
                         // Section names are matched case-insensitively. An unknown name makes
                         // Enum.Parse throw ArgumentException, which stops initialization.
-                        EvaluationContext.Section thisSection2 = (EvaluationContext.Section)Enum.Parse(typeof(EvaluationContext.Section), sectionName, true);
+                        EvaluationContext.Section handlerSection = (EvaluationContext.Section)Enum.Parse(typeof(EvaluationContext.Section), sectionName, true);
                         Type customType = Type.GetType(type, true);
                         Object instance = null;
 
@@ -167,7 +167,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
                         // so a client is never left with a partially applied handler list.
                         if (instance is AttributeHandler)
                         {
-                            this.evaluationContext.AddAttributeHandler(thisSection2, (AttributeHandler)instance);
+                            this.evaluationContext.AddAttributeHandler(handlerSection, (AttributeHandler)instance);
                         }
                         else
                         {
@@ -475,7 +475,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
         /// <summary>
         /// The clientId argument is not used. Only the requesting-machine category is set.
         /// </summary>
-        private SubjectType createRequestingMaching(String clientId)
+        private SubjectType createRequestingMachine(String clientId)
         {
             SubjectType subject = new SubjectType();
             subject.SubjectCategory = "urn:oasis:names:tc:xacml:1.0:subject-category:requesting-machine";

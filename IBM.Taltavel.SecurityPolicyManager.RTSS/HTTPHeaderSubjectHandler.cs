@@ -15,7 +15,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
     /// </summary>
     public class HTTPHeaderSubjectHandler : SubjectHandler
     {
-        private const string DEFAUILT_SUBJECT_HEADER = "iv-user-l";
+        private const string DEFAULT_SUBJECT_HEADER = "iv-user-l";
         TraceSource rtssTraceSource;
 
         private string _httpUserHeaderName;
@@ -44,7 +44,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
 
             if (string.IsNullOrEmpty(httpUserHeaderName))
             {
-                _httpUserHeaderName = DEFAUILT_SUBJECT_HEADER;
+                _httpUserHeaderName = DEFAULT_SUBJECT_HEADER;
             }
             else
             {

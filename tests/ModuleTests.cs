@@ -25,7 +25,7 @@ namespace Tests
                 AuthzHttpModule module = new AuthzHttpModule();
                 List<string> unfiltered = (List<string>)typeof(AuthzHttpModule).GetField("unfilteredPages", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(module);
                 MethodInfo isPathForPage = typeof(AuthzHttpModule).GetMethod("IsPathForPage", BindingFlags.Static | BindingFlags.NonPublic);
-                MethodInfo enforced = typeof(AuthzHttpModule).GetMethod("IsEnforcableHttpHeader", BindingFlags.Instance | BindingFlags.NonPublic);
+                MethodInfo enforced = typeof(AuthzHttpModule).GetMethod("IsEnforceableHttpMethod", BindingFlags.Instance | BindingFlags.NonPublic);
                 string[] paths = { "/_layouts/accessdenied.aspx", "/sites/main/_layouts/error.aspx", "/_vti_bin/lists.asmx/getlist", "/sites/main/_vti_bin/sitedata.asmx",
                     "/_layouts/styles/core.css", "/sites/main/trace.axd", "/sites/main/documents/report.txt", "/_layouts/myaccessdenied.aspx", "/_vti_bin/lists.asmxx",
                     "/_layouts/upload.aspx" };

@@ -17,7 +17,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.Providers.MOSS.Deployer.Trace
         public EventLogInstaller() {
             string[] sourceNamesArr = { TSPMTraceProvider.DEPLOY, TSPMTraceProvider.RORP, TSPMTraceProvider.RTSS };
             
-            bool log = false;
+            bool logCreated = false;
             try {
                 // Overflow defaults are applied only when this run creates the log, so settings an
                 // administrator has changed on an existing log are left alone.
@@ -31,10 +31,10 @@ namespace IBM.Taltavel.SecurityPolicyManager.Providers.MOSS.Deployer.Trace
                     tmpLog.Source = TSPMTraceProvider.DEPLOY;
                     tmpLog.WriteEntry("Taltavel Security Policy Manager log created.");
                     tmpLog.Dispose();
-                    log = true;
+                    logCreated = true;
                 }
 
-                if (log)
+                if (logCreated)
                 {
                     EventLog logDetails = new EventLog("Taltavel Security Policy Manager");
                     logDetails.MaximumKilobytes = WindowsEventLog.defaultMaximumKilobytes;
@@ -51,12 +51,12 @@ namespace IBM.Taltavel.SecurityPolicyManager.Providers.MOSS.Deployer.Trace
 
             // The counter is incremented but never read.
             int i = 0;
-            foreach(string sources in sourceNamesArr) {
+            foreach(string source in sourceNamesArr) {
                 // Sources that are already registered are skipped, because registering a source a
                 // second time would make the install fail.
-                if (!System.Diagnostics.EventLog.SourceExists(sources)) {
+                if (!System.Diagnostics.EventLog.SourceExists(source)) {
                     System.Diagnostics.EventLogInstaller evlog = new System.Diagnostics.EventLogInstaller();
-                    evlog.Source = sources;
+                    evlog.Source = source;
                     evlog.Log = "Taltavel Security Policy Manager";
                     this.Installers.Add(evlog);
                     i++;

@@ -42,7 +42,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.Providers.MOSS.Deployer.Trace
                            "Read Only Role Provider",
                            "Runtime Security Services Client" };
 
-      int countSourcesExists = 0;
+      int countSourcesCreated = 0;
 
       foreach (String logSource in sources)
       {
@@ -56,16 +56,14 @@ namespace IBM.Taltavel.SecurityPolicyManager.Providers.MOSS.Deployer.Trace
           {
             EventLog.CreateEventSource(source, "Taltavel Security Policy Manager");
           });
-          // Despite its name, this counts the sources created here, not the ones that already
-          // existed.
-          ++countSourcesExists;
+          ++countSourcesCreated;
         }
       }
 
       // Log defaults are applied only when every source was just created in this call, which in
       // practice means the first run on a machine. If any source already existed, the size and
       // overflow settings are left untouched.
-      if (countSourcesExists == sources.Length)
+      if (countSourcesCreated == sources.Length)
       {
         SPSecurity.RunWithElevatedPrivileges(delegate()
         {
