@@ -254,7 +254,7 @@ public AuthzHttpModule()
                 return null;
             }
 
-            string requestUrl = ((object[])context.GetAttributeValues(EvaluationContext.Section.Resource, "urn:oasis:names:tc:xacml:1.0:resource:resource-id"))[0].ToString();
+            string requestUrl = context.GetAttributeValues(EvaluationContext.Section.Resource, "urn:oasis:names:tc:xacml:1.0:resource:resource-id")[0].ToString();
 
             if (attributeId.Equals(SITE_ID))
             {
@@ -430,7 +430,7 @@ public AuthzHttpModule()
             SPContext spContext = SPContext.GetContext(HttpContext.Current);
             if (attributeId.Equals(ACTION))
             {
-                string httpAction = ((object[])context.GetAttributeValues(EvaluationContext.Section.Action, "urn:oasis:names:tc:xacml:1.0:action:action-id"))[0].ToString();
+                string httpAction = context.GetAttributeValues(EvaluationContext.Section.Action, "urn:oasis:names:tc:xacml:1.0:action:action-id")[0].ToString();
 
                 LogEvent("ActionAttributeHandler.GetAttributeValues(): HTTP Action is " + httpAction);
 
@@ -442,7 +442,7 @@ public AuthzHttpModule()
 
                 if (spContext != null && spContext.List != null)
                 {
-                    string resource = ((object[])context.GetAttributeValues(EvaluationContext.Section.Resource, "urn:oasis:names:tc:xacml:1.0:resource:resource-id"))[0].ToString().ToLowerInvariant();
+                    string resource = context.GetAttributeValues(EvaluationContext.Section.Resource, "urn:oasis:names:tc:xacml:1.0:resource:resource-id")[0].ToString().ToLowerInvariant();
 
                     // check for Upload, Delete, Checkin
                     if (resource.Contains("_layouts/Upload.aspx".ToLowerInvariant()))

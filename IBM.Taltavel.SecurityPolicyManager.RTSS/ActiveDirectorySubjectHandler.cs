@@ -21,7 +21,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
 		private string ldapSuffix_;
 
         public ActiveDirectorySubjectHandler()
-            : this((string)null) {}
+            : this(null) {}
 
         public ActiveDirectorySubjectHandler(string ldapSuffix)
         {

@@ -13,7 +13,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
             }
             set
             {
-                this["BaseDN"] = (string)value;
+                this["BaseDN"] = value;
             }
         }
 

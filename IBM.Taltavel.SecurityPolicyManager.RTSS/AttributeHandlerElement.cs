@@ -16,7 +16,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
             }
             set
             {
-                this["Name"] = (string)value;
+                this["Name"] = value;
             }
         }
 
@@ -29,7 +29,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
             }
             set
             {
-                this["Section"] = (string)value;
+                this["Section"] = value;
             }
         }
 
@@ -42,7 +42,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
             }
             set
             {
-                this["Type"] = (string)value;
+                this["Type"] = value;
             }
         }
 
@@ -55,7 +55,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
             }
             set
             {
-                this["Init"] = (string)value;
+                this["Init"] = value;
             }
         }
     }

@@ -19,7 +19,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
             }
             set
             {
-                this["EndpointConfiguration"] = (EndpointConfigurationElement)value;
+                this["EndpointConfiguration"] = value;
             }
         }
 
@@ -35,7 +35,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
             }
             set
             {
-                this["AuthorizationCache"] = (AznCacheConfigurationElement)value;
+                this["AuthorizationCache"] = value;
             }
         }
 
@@ -51,7 +51,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
             }
             set
             {
-                this["SubjectHandler"] = (SubjectHandlerElement)value;
+                this["SubjectHandler"] = value;
             }
         }
 
@@ -70,7 +70,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
             }
             set
             {
-                this["AttributeHandlers"] = (AttributeHandlersCollectionElement)value;
+                this["AttributeHandlers"] = value;
             }
         }
     }

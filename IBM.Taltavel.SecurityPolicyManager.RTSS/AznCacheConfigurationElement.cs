@@ -14,7 +14,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
             }
             set
             {
-                base["CacheLifetime"] = (int)value;
+                base["CacheLifetime"] = value;
             }
         }
 

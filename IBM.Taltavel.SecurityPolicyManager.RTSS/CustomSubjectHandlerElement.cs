@@ -13,7 +13,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
             }
             set
             {
-                this["AssemblyName"] = (string)value;
+                this["AssemblyName"] = value;
             }
         }
 
@@ -26,7 +26,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
             }
             set
             {
-                this["AssemblyType"] = (string)value;
+                this["AssemblyType"] = value;
             }
         }
 
@@ -39,7 +39,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
             }
             set
             {
-                this["CustomProperties"] = (string)value;
+                this["CustomProperties"] = value;
             }
         }
     }

@@ -13,7 +13,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
             }
             set
             {
-                this["Name"] = (string)value;
+                this["Name"] = value;
             }
         }
     }

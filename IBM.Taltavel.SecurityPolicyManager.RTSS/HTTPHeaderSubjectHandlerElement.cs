@@ -13,7 +13,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
             }
             set
             {
-                this["UserHeader"] = (string)value;
+                this["UserHeader"] = value;
             }
         }
 
@@ -26,7 +26,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
             }
             set
             {
-                this["UserDNPrefix"] = (string)value;
+                this["UserDNPrefix"] = value;
             }
         }
 
@@ -39,7 +39,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
             }
             set
             {
-                this["UserDNSuffix"] = (string)value;
+                this["UserDNSuffix"] = value;
             }
         }
 
@@ -52,7 +52,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
             }
             set
             {
-                this["GroupsHeader"] = (string)value;
+                this["GroupsHeader"] = value;
             }
         }
 
@@ -65,7 +65,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
             }
             set
             {
-                this["GroupDNPrefix"] = (string)value;
+                this["GroupDNPrefix"] = value;
             }
         }
 
@@ -78,7 +78,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
             }
             set
             {
-                this["GroupDNSuffix"] = (string)value;
+                this["GroupDNSuffix"] = value;
             }
         }
     }

@@ -15,7 +15,7 @@ public class RolePrincipalSubjectHandler : SubjectHandler
 	private TraceSource rtssTraceSource = null;
 
 	public RolePrincipalSubjectHandler()
-        : this((string)null)
+        : this(null)
     {}
 
     /// <summary>

@@ -13,7 +13,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
             }
             set
             {
-                this["ChainingRoleProvider"] = (string)value;
+                this["ChainingRoleProvider"] = value;
             }
         }
     }

@@ -16,7 +16,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
             }
             set
             {
-                this["WindowsLocal"] = (WindowsLocalSubjectHandlerElement)value;
+                this["WindowsLocal"] = value;
             }
         }
         /// <summary>
@@ -31,7 +31,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
             }
             set
             {
-                this["ActiveDirectory"] = (ActiveDirectorySubjectHandlerElement)value;
+                this["ActiveDirectory"] = value;
             }
         }
 
@@ -47,7 +47,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
             }
             set
             {
-                this["RolePrincipal"] = (RolePrincipalSubjectHandlerElement)value;
+                this["RolePrincipal"] = value;
             }
         }
 
@@ -63,7 +63,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
             }
             set
             {
-                this["HTTPHeader"] = (HTTPHeaderSubjectHandlerElement)value;
+                this["HTTPHeader"] = value;
             }
         }
 
@@ -79,7 +79,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
             }
             set
             {
-                this["Custom"] = (CustomSubjectHandlerElement)value;
+                this["Custom"] = value;
             }
         }
 
