@@ -117,8 +117,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.MOSS.EventReceiver
             WriteLog("ActiveDirectorySubjectHandler.GetSubjectId: WindowsIdentity.GetCurrent().Name: " + WindowsIdentity.GetCurrent().Name);
             // Uses the process's Windows identity, not the SharePoint user, so the result follows
             // whatever account the code is running as.
-            string dn = ConvertSAMtoDN(WindowsIdentity.GetCurrent().Name, "person");
-            return dn;
+            return ConvertSAMtoDN(WindowsIdentity.GetCurrent().Name, "person");
         }
 
         /// <summary>
@@ -157,7 +156,6 @@ namespace IBM.Taltavel.SecurityPolicyManager.MOSS.EventReceiver
                     // Active Directory search can fail if process is running in non-AD domain (e.g. local account).
                     // Try using .NET Framework principal classes - they use different ports so may work when direct LDAP fails.
                     PrincipalContext principalContext = new PrincipalContext(ContextType.Domain);
-                    string dn = null;
 
                     // Only "person" and "group" are tried. For "person" with no match, control
                     // falls to the else branch and returns null.
@@ -179,7 +177,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.MOSS.EventReceiver
                     }
                     else
                     {
-                        return dn;
+                        return null;
                     }
                 }
                 catch (Exception e2)

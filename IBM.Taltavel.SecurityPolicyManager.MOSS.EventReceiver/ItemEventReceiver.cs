@@ -243,15 +243,14 @@ namespace IBM.Taltavel.SecurityPolicyManager.MOSS.EventReceiver
                 // events are always sent for a decision.
                 if (properties.ListId != System.Guid.Empty)
                 {
-                    attributes.ResourceAttributes.Add("http://tspm.ibm.com/sharepoint/list/id", properties.ListId.ToString().ToUpperInvariant().ToUpperInvariant());
+                    attributes.ResourceAttributes.Add("http://tspm.ibm.com/sharepoint/list/id", properties.ListId.ToString().ToUpperInvariant());
                     attributes.ResourceAttributes.Add("http://tspm.ibm.com/sharepoint/list/title", properties.ListTitle);
                     logtext.AppendLine("\tproperties.ListId.ToString(): " + properties.ListId.ToString().ToUpperInvariant());
                     logtext.AppendLine("\tproperties.ListTitle: " + properties.ListTitle);
 
-                    SPListCollection lists = web.Lists;
                     // The list lookup must happen while the SPWeb is still open, before the using
                     // block disposes it.
-                    SPList list = lists[properties.ListId];
+                    SPList list = web.Lists[properties.ListId];
                     isHiddenList = list.Hidden;
                     if (isHiddenList)
                     {

@@ -133,11 +133,10 @@ namespace IBM.Taltavel.SecurityPolicyManager.Providers.MOSS.Deployer
             //set enablement of fields that require SSL
             if (!enableSSL)
             {
-                bool enable = false;
-                txtClientCertFindStoreLocation.Enabled = enable;
-                txtClientCertFindStoreName.Enabled = enable;
-                txtClientCertFindType.Enabled = enable;
-                txtClientCertFindValue.Enabled = enable;
+                txtClientCertFindStoreLocation.Enabled = false;
+                txtClientCertFindStoreName.Enabled = false;
+                txtClientCertFindType.Enabled = false;
+                txtClientCertFindValue.Enabled = false;
             }
             else
             {

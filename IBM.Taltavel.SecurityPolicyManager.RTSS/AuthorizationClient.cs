@@ -68,11 +68,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
             this.requestingMachine = new SubjectType();
             this.evaluationContext = new EvaluationContext();
             this.requestingMachine = this.createRequestingMachine("Unidentified");
-            Object section = ConfigurationManager.GetSection("RTSS.AuthorizationClient");
-            if (section != null)
-            {
-                thisSection = (AuthzClientConfigSection)section;
-            }
+            thisSection = (AuthzClientConfigSection)ConfigurationManager.GetSection("RTSS.AuthorizationClient");
             
             if (thisSection != null)
             {
@@ -159,8 +155,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
                             // argument. The handler type therefore needs a constructor taking
                             // string[]. "a,b" gives { "a", "b" }, and the parts are not trimmed.
                             String[] args = init.Split(new char[] { ',' });
-                            Object[] objArray = new object[] { args };
-                            instance = Activator.CreateInstance(customType, objArray);
+                            instance = Activator.CreateInstance(customType, new object[] { args });
                         }
 
                         // A configured type that is not an AttributeHandler aborts initialization,
@@ -270,8 +265,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
             request.AttributeDesignators = designators;
 
             rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Adding Decision: Permit");
-            DecisionType decisionType = DecisionType.Permit;
-            request.Decision = decisionType;
+            request.Decision = DecisionType.Permit;
 
             RequestType requestType = new RequestType();
             rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Adding Subject attributes");

@@ -119,7 +119,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
             {
                 subjectDN = Thread.CurrentPrincipal.Identity.Name;
                 rtssTraceSource.TraceInformation("Error getting Subject:\n" + e.Message);
-                rtssTraceSource.TraceInformation("" +
+                rtssTraceSource.TraceInformation(
                     "Continuing with current identity as Subject: " + subjectDN);
             }
 

@@ -52,7 +52,6 @@ namespace IBM.Taltavel.SecurityPolicyManager.MOSS.Deployer.Trace
 			}
 			
 			// Sources that already exist are skipped, so a rerun adds no duplicate installers.
-			int i = 0;
 			//make an installer for each with a shared log
 			foreach (String s in sources)
 			{
@@ -62,7 +61,6 @@ namespace IBM.Taltavel.SecurityPolicyManager.MOSS.Deployer.Trace
 					elInstaller.Source = s;
 					elInstaller.Log = "Taltavel Security Policy Manager";
 					this.Installers.Add(elInstaller);
-					++i;
 				}
 			}
 		}

@@ -49,8 +49,6 @@ namespace IBM.Taltavel.SecurityPolicyManager.Providers.MOSS.Deployer.Trace
                 }
             } catch { /* We do not have admin, do nothing */ }
 
-            // The counter is incremented but never read.
-            int i = 0;
             foreach(string source in sourceNamesArr) {
                 // Sources that are already registered are skipped, because registering a source a
                 // second time would make the install fail.
@@ -59,7 +57,6 @@ namespace IBM.Taltavel.SecurityPolicyManager.Providers.MOSS.Deployer.Trace
                     evlog.Source = source;
                     evlog.Log = "Taltavel Security Policy Manager";
                     this.Installers.Add(evlog);
-                    i++;
                 }
             }
            
