@@ -130,17 +130,17 @@ namespace IBM.Taltavel.SecurityPolicyManager.MOSS.Deployer
         /// <summary>
         /// The Subject Handler to use for identifying users on this web application
         /// </summary>
-        public static int WINDOWS_LOCAL_HANDLER = 1;
+        public const int WINDOWS_LOCAL_HANDLER = 1;
 
         /// <summary>
         /// The Subject Handler to use for identifying users on this web application
         /// </summary>
-        public static int ACTIVE_DIRECTORY_HANDLER = 2;
+        public const int ACTIVE_DIRECTORY_HANDLER = 2;
 
         /// <summary>
         /// The Subject Handler to use for identifying users on this web application
         /// </summary>
-        public static int ROLE_PRINCIPAL_HANDLER = 3;
+        public const int ROLE_PRINCIPAL_HANDLER = 3;
 
         #endregion
 
@@ -797,7 +797,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.MOSS.Deployer
                 // SubjectHandler element.
                 switch (SubjectHandler)
                 {
-                    case 1:
+                    case WINDOWS_LOCAL_HANDLER:
                         {
                             webConfigUpdates.Add(new WebConfigUpdateEntry("WindowsLocal",
                                                                           "configuration/RTSS.AuthorizationClient/SubjectHandler",
@@ -806,7 +806,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.MOSS.Deployer
                             break;
                         }
 
-                    case 2:
+                    case ACTIVE_DIRECTORY_HANDLER:
                         {
                             webConfigUpdates.Add(new WebConfigUpdateEntry("ActiveDirectory",
                             "configuration/RTSS.AuthorizationClient/SubjectHandler",
@@ -814,7 +814,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.MOSS.Deployer
                                                                           SPWebConfigModification.SPWebConfigModificationType.EnsureChildNode));
                             break;
                         }
-                    case 3:
+                    case ROLE_PRINCIPAL_HANDLER:
                         {
                             webConfigUpdates.Add(new WebConfigUpdateEntry("RolePrincipal",
                             "configuration/RTSS.AuthorizationClient/SubjectHandler",

@@ -97,9 +97,9 @@ namespace IBM.Taltavel.SecurityPolicyManager.Providers.MOSS.Deployer
         public string MembershipProviderConfig; // Attributes for the Membership Provider
 
         // Subject Handler:
-        public static int WINDOWS_LOCAL_HANDLER = 1;
-        public static int ACTIVE_DIRECTORY_HANDLER = 2;
-        public static int ROLE_PRINCIPAL_HANDLER = 3;
+        public const int WINDOWS_LOCAL_HANDLER = 1;
+        public const int ACTIVE_DIRECTORY_HANDLER = 2;
+        public const int ROLE_PRINCIPAL_HANDLER = 3;
         public int SubjectHandler = ACTIVE_DIRECTORY_HANDLER;
         public string ActiveDirectoryBaseDN; // Base DN for users
 
@@ -720,11 +720,10 @@ namespace IBM.Taltavel.SecurityPolicyManager.Providers.MOSS.Deployer
                     "<SubjectHandler />",
                     SPWebConfigModification.SPWebConfigModificationType.EnsureChildNode
                 ));
-                // The switch compares against literal numbers that must stay equal to the three
-                // handler constants. Any other value writes no handler child.
+                // Any other value writes no handler child.
                 switch (SubjectHandler) // all 3 subject handlers
                 {
-                    case 1: // WINDOWS_LOCAL_HANDLER
+                    case WINDOWS_LOCAL_HANDLER:
                         webConfigUpdates.Add(new WebConfigUpdateEntry(
                             "WindowsLocal",
                             "configuration/RTSS.AuthorizationClient/SubjectHandler",
@@ -732,7 +731,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.Providers.MOSS.Deployer
                             SPWebConfigModification.SPWebConfigModificationType.EnsureChildNode
                         ));
                         break;
-                    case 2: // ACTIVE_DIRECTORY_HANDLER
+                    case ACTIVE_DIRECTORY_HANDLER:
                         webConfigUpdates.Add(new WebConfigUpdateEntry(
                             "ActiveDirectory",
                             "configuration/RTSS.AuthorizationClient/SubjectHandler",
@@ -740,7 +739,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.Providers.MOSS.Deployer
                             SPWebConfigModification.SPWebConfigModificationType.EnsureChildNode
                         ));
                         break;
-                    case 3: // ROLE_PRINCIPAL_HANDLER
+                    case ROLE_PRINCIPAL_HANDLER:
                         webConfigUpdates.Add(new WebConfigUpdateEntry(
                             "RolePrincipal",
                             "configuration/RTSS.AuthorizationClient/SubjectHandler",
