@@ -113,7 +113,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.Providers
 
             if (config == null) throw new ArgumentNullException(Resources.ERROR_MESSAGE_CONFIG_NULL);
 
-            rorpTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Read Only Role Provider Initialize() entry.");
+            rorpTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "Read Only Role Provider Initialize() entry.");
 
             // Initialize values from web.config.
             if (string.IsNullOrEmpty(name))
@@ -254,10 +254,10 @@ namespace IBM.Taltavel.SecurityPolicyManager.Providers
             }
             catch (Exception ex)
             {
-                rorpTraceSource.TraceEvent(TraceEventType.Critical, 100,
+                rorpTraceSource.TraceEvent(TraceEventType.Critical, Resources.EVENT_ID_INIT_FAIL,
                     "Initialization of RTSS Client failed.\n" + ex.Message + "\n" + ex.StackTrace);
             }
-            rorpTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Read Only Role Provider Initialize() exit.");
+            rorpTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "Read Only Role Provider Initialize() exit.");
         }
 
         /// <summary>
@@ -267,7 +267,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.Providers
         /// <param name="rolenames">An array of the roles you want to add the users to.</param>
         public override void AddUsersToRoles(string[] usernames, string[] rolenames)
         {
-            rorpTraceSource.TraceEvent(TraceEventType.Warning, 220,
+            rorpTraceSource.TraceEvent(TraceEventType.Warning, Resources.EVENT_ID_NOT_SUPPORTED,
                 "AddUsersToRoles:\n" + Resources.ERROR_MESSAGE_READ_ONLY);
             throw new ProviderException(Resources.ERROR_MESSAGE_READ_ONLY);
         }
@@ -278,7 +278,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.Providers
         /// <param name="rolename">The name of the role.</param>
         public override void CreateRole(string rolename)
         {
-            rorpTraceSource.TraceEvent(TraceEventType.Warning, 220,
+            rorpTraceSource.TraceEvent(TraceEventType.Warning, Resources.EVENT_ID_NOT_SUPPORTED,
                 "CreateRole:\n" + Resources.ERROR_MESSAGE_READ_ONLY);
             throw new ProviderException(Resources.ERROR_MESSAGE_READ_ONLY);
         }
@@ -291,7 +291,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.Providers
         /// <returns>true if the role was successfully deleted; otherwise, false.</returns>
         public override bool DeleteRole(string rolename, bool throwOnPopulatedRole)
         {
-            rorpTraceSource.TraceEvent(TraceEventType.Warning, 220,
+            rorpTraceSource.TraceEvent(TraceEventType.Warning, Resources.EVENT_ID_NOT_SUPPORTED,
                 "DeleteRole:\n" + Resources.ERROR_MESSAGE_READ_ONLY);
             throw new ProviderException(Resources.ERROR_MESSAGE_READ_ONLY);
         }
@@ -302,11 +302,11 @@ namespace IBM.Taltavel.SecurityPolicyManager.Providers
         /// <returns>An array of roles that the current user has permissions for.</returns>
         public override string[] GetAllRoles()
         {
-            rorpTraceSource.TraceEvent(TraceEventType.Verbose, 0, "GetAllRoles() entry.");
+            rorpTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "GetAllRoles() entry.");
             string[] allRoles;
             allRoles = this.GetRolesFromTSPM(RoleAction.GetAllRoles).ToArray();
             rorpTraceSource.TraceInformation("All roles: " + string.Join(", ", allRoles));
-            rorpTraceSource.TraceEvent(TraceEventType.Verbose, 0, "GetAllRoles() exit.");
+            rorpTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "GetAllRoles() exit.");
             return allRoles;
         }
 
@@ -317,15 +317,15 @@ namespace IBM.Taltavel.SecurityPolicyManager.Providers
         /// <returns>An array of roles that the provided username has permissions for.</returns>
         public override string[] GetRolesForUser(string username)
         {
-            rorpTraceSource.TraceEvent(TraceEventType.Verbose, 0, "GetRolesForUser() entry.");
+            rorpTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "GetRolesForUser() entry.");
             if (String.IsNullOrEmpty(username))
             {
-                rorpTraceSource.TraceEvent(TraceEventType.Warning, 210,
+                rorpTraceSource.TraceEvent(TraceEventType.Warning, Resources.EVENT_ID_INPUT_ERROR,
                     "GetRolesForUser:\nUsername was invalid.");
                 // Null and empty usernames are rejected before any service call is made.
                 throw (new ArgumentException("Username was invalid."));
             }
-            rorpTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Getting roles for user " + username + ".");
+            rorpTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "Getting roles for user " + username + ".");
             string[] roles;
             // As in IsUserInRole, the username is only checked and traced. The query passes just
             // the application ID and the read action, so the result is whatever the service
@@ -333,7 +333,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.Providers
             roles = this.GetRolesFromTSPM(RoleAction.Read).ToArray();
             rorpTraceSource.TraceInformation("Roles for user: " +
                 username + " are " + string.Join(", ", roles));
-            rorpTraceSource.TraceEvent(TraceEventType.Verbose, 0, "GetRolesForUser() exit.");
+            rorpTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "GetRolesForUser() exit.");
             return roles;
         }
         
@@ -347,7 +347,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.Providers
             if (String.IsNullOrEmpty(rolename))
             {
                 rorpTraceSource.TraceEvent(
-                    TraceEventType.Warning, 210, "GetUsersInRole:\nRole cannot be null.");
+                    TraceEventType.Warning, Resources.EVENT_ID_INPUT_ERROR, "GetUsersInRole:\nRole cannot be null.");
                 throw (new ArgumentException("Role cannot be null."));
             }
             // Existence is checked first, so an unknown role produces "Role does not exist."
@@ -355,11 +355,11 @@ namespace IBM.Taltavel.SecurityPolicyManager.Providers
             // ProviderException.
             if ( ! RoleExists(rolename))
             {
-                rorpTraceSource.TraceEvent(TraceEventType.Warning, 210,
+                rorpTraceSource.TraceEvent(TraceEventType.Warning, Resources.EVENT_ID_INPUT_ERROR,
                     "GetUsersInRole:\nRole does not exist.");
                 throw (new ProviderException("Role does not exist."));
             }
-            rorpTraceSource.TraceEvent(TraceEventType.Warning, 220,
+            rorpTraceSource.TraceEvent(TraceEventType.Warning, Resources.EVENT_ID_NOT_SUPPORTED,
                 "GetUsersInRole:\n" + Resources.ERROR_MESSAGE_READ_ONLY);
             throw new ProviderException(Resources.ERROR_MESSAGE_READ_ONLY);
         }
@@ -373,19 +373,19 @@ namespace IBM.Taltavel.SecurityPolicyManager.Providers
         /// <returns>true if the specified user is in the specified role for the configured applicationName; otherwise, false.</returns>
         public override bool IsUserInRole(string username, string rolename)
         {
-            rorpTraceSource.TraceEvent(TraceEventType.Verbose, 0, "IsUserInRole() entry.");
+            rorpTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "IsUserInRole() entry.");
             // The role is checked before the username. A null or empty role raises the RoleExists
             // exception first, and an unknown role raises ProviderException before the username is
             // checked at all. Unless the cache is warm, this costs a service call.
             if (!RoleExists(rolename))
             {
-                rorpTraceSource.TraceEvent(TraceEventType.Warning, 210,
+                rorpTraceSource.TraceEvent(TraceEventType.Warning, Resources.EVENT_ID_INPUT_ERROR,
                     "IsUserInRole:\nRole does not exist.");
                 throw (new ProviderException("Role does not exist."));
             }
             if (String.IsNullOrEmpty(username))
             {
-                rorpTraceSource.TraceEvent(TraceEventType.Warning, 210,
+                rorpTraceSource.TraceEvent(TraceEventType.Warning, Resources.EVENT_ID_INPUT_ERROR,
                     "IsUserInRole:\nUsername was invalid.");
                 throw (new ArgumentException("Username was invalid."));
             }
@@ -395,7 +395,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.Providers
             bool inRole = this._authzClient.IsAccessAllowed(applicationID, roleContext + rolename, tspmActionRead);
             
             rorpTraceSource.TraceInformation("Is " + username + " allow to access " + rolename + "? " + inRole);
-            rorpTraceSource.TraceEvent(TraceEventType.Verbose, 0, "IsUserInRole() exit.");
+            rorpTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "IsUserInRole() exit.");
             return inRole;
         }
         
@@ -406,7 +406,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.Providers
         /// <param name="rolenames">An array of the rolenames the method should remove users from.</param>
         public override void RemoveUsersFromRoles(string[] usernames, string[] rolenames)
         {
-            rorpTraceSource.TraceEvent(TraceEventType.Warning, 220,
+            rorpTraceSource.TraceEvent(TraceEventType.Warning, Resources.EVENT_ID_NOT_SUPPORTED,
                 "RemoveUsersFromRoles:\n" + Resources.ERROR_MESSAGE_READ_ONLY);
             throw new ProviderException(Resources.ERROR_MESSAGE_READ_ONLY);
         }
@@ -418,18 +418,18 @@ namespace IBM.Taltavel.SecurityPolicyManager.Providers
         /// <returns>true if the role exists in the applicationName; otherwise, false.</returns>
         public override bool RoleExists(string rolename)
         {
-            rorpTraceSource.TraceEvent(TraceEventType.Verbose, 0, "RoleExists() entry.");
+            rorpTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "RoleExists() entry.");
             // Null and empty names get separate exception types. FindUsersInRole relies on both
             // being ArgumentException or derived from it.
             if (rolename == null)
             {
-                rorpTraceSource.TraceEvent(TraceEventType.Warning, 210,
+                rorpTraceSource.TraceEvent(TraceEventType.Warning, Resources.EVENT_ID_INPUT_ERROR,
                     "RoleExists:\nRole name cannot be null");
                 throw (new ArgumentNullException("Role name cannot be null"));
             }
             if (string.Equals(rolename, string.Empty))
             {
-                rorpTraceSource.TraceEvent(TraceEventType.Warning, 210,
+                rorpTraceSource.TraceEvent(TraceEventType.Warning, Resources.EVENT_ID_INPUT_ERROR,
                     "RoleExists:\nRole name cannot be empty");
                 throw (new ArgumentException("Role name cannot be empty"));
             }
@@ -437,7 +437,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.Providers
             // so a role added on the server can go unseen until the cache expires.
             bool exists = GetRolesFromTSPM(RoleAction.GetAllRoles).Contains(rolename);
             rorpTraceSource.TraceInformation("Does role " + rolename + " exist? " + exists);
-            rorpTraceSource.TraceEvent(TraceEventType.Verbose, 0, "RoleExists() exit.");
+            rorpTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "RoleExists() exit.");
             return exists;
         }
         
@@ -458,18 +458,18 @@ namespace IBM.Taltavel.SecurityPolicyManager.Providers
             }
             catch (ArgumentNullException)
             {
-                rorpTraceSource.TraceEvent(TraceEventType.Warning, 210,
+                rorpTraceSource.TraceEvent(TraceEventType.Warning, Resources.EVENT_ID_INPUT_ERROR,
                         "FindUsersInRole:\nRole does not exist.");
                 throw (new ProviderException("Role does not exist."));
             }
             catch (ArgumentException)
             {
-                rorpTraceSource.TraceEvent(TraceEventType.Warning, 210,
+                rorpTraceSource.TraceEvent(TraceEventType.Warning, Resources.EVENT_ID_INPUT_ERROR,
                         "FindUsersInRole:\nRole does not exist.");
                 throw (new ProviderException("Role does not exist."));
             }
 
-            rorpTraceSource.TraceEvent(TraceEventType.Warning, 220,
+            rorpTraceSource.TraceEvent(TraceEventType.Warning, Resources.EVENT_ID_NOT_SUPPORTED,
                 "FindUsersInRole:\n" + Resources.ERROR_MESSAGE_READ_ONLY);
             throw new ProviderException(Resources.ERROR_MESSAGE_READ_ONLY);
         }
@@ -551,7 +551,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.Providers
         /// <returns>An  <see cref="HashSet{T}"/> of strings representing all roles found using the specified action.</returns>
         private HashSet<string> GetRolesFromTSPM(RoleAction action)
         {
-            rorpTraceSource.TraceEvent(TraceEventType.Verbose, 0, "GetRolesFromTSPM() entry.");
+            rorpTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "GetRolesFromTSPM() entry.");
             HashSet<string> roleList = null;
             //request is to cache and caching is enabled
             if (action.Equals(RoleAction.GetAllRoles) && (roleCacheLifeTime > 0))
@@ -590,7 +590,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.Providers
                 //request is not for all roles or caching is disabled
                 roleList = GetEntitlementsFromTSPM(action);
             }
-            rorpTraceSource.TraceEvent(TraceEventType.Verbose, 0, "GetRolesFromTSPM() exit.");
+            rorpTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "GetRolesFromTSPM() exit.");
             return roleList;
         }
         
@@ -601,7 +601,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.Providers
         /// <returns>A <see cref="HashSet{T}"/> of strings containing all roles.</returns>
         private HashSet<string> GetEntitlementsFromTSPM(RoleAction roleaction)
         {
-            rorpTraceSource.TraceEvent(TraceEventType.Verbose, 0, "GetEntitlementsFromTSPM() entry.");
+            rorpTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "GetEntitlementsFromTSPM() entry.");
             string tspmAction = null;
             switch (roleaction)
             {
@@ -616,7 +616,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.Providers
                 default:
                     break;
             }
-            rorpTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Getting roles from TSPM with action: " + tspmAction + ".");
+            rorpTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "Getting roles from TSPM with action: " + tspmAction + ".");
             // Entitlements are returned with the role context as a prefix,
             // which is stripped from each role below.
             string[] entitlements = this._authzClient.GetEntitlements(applicationID, tspmAction);
@@ -646,9 +646,9 @@ namespace IBM.Taltavel.SecurityPolicyManager.Providers
                         sb.Append("\n\t" + roleList.Last());
                     }
                 }
-                rorpTraceSource.TraceEvent(TraceEventType.Verbose, 0, sb.ToString());
+                rorpTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, sb.ToString());
             }
-            rorpTraceSource.TraceEvent(TraceEventType.Verbose, 0, "GetEntitlementsFromTSPM() exit.");
+            rorpTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "GetEntitlementsFromTSPM() exit.");
             return roleList;
         }
 

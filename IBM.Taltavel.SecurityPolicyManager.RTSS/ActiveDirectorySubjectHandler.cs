@@ -26,7 +26,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
         public ActiveDirectorySubjectHandler(string ldapSuffix)
         {
 			rtssTraceSource = new TraceSource("Runtime Security Services Client");
-			rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "ActiveDirectorySubjectHandler() entry");
+			rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "ActiveDirectorySubjectHandler() entry");
 			ldapSuffix_ = ldapSuffix;
 
 			StringBuilder configLog = new StringBuilder();
@@ -34,12 +34,12 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
 			configLog.Append("\tActive Directory Base DN: " + this.ldapSuffix_);
 			rtssTraceSource.TraceInformation(configLog.ToString());
 
-			rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "ActiveDirectorySubjectHandler() exit");            
+			rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "ActiveDirectorySubjectHandler() exit");            
         }
 
 		string SubjectHandler.GetSubjectId()
 		{
-			rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "ActiveDirectorySubjectHandler.GetSubjectId() entry");
+			rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "ActiveDirectorySubjectHandler.GetSubjectId() entry");
 			// Throws if the identity name is null; an empty name gives a lookup that matches
 			// nothing.
 			string subject = Thread.CurrentPrincipal.Identity.Name;
@@ -51,23 +51,23 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
 				try {
 					id = new WindowsIdentity(Thread.CurrentPrincipal.Identity.Name);
 					subject = id.Name;
-					rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Windows Identity name: " + subject);
+					rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "Windows Identity name: " + subject);
 				}
 				catch (Exception e) {
-					rtssTraceSource.TraceEvent(TraceEventType.Verbose, 210, "Error getting Subject:\n" + e.Message + ".\nContinuing with Subject: " + subject);
+					rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_INPUT_ERROR, "Error getting Subject:\n" + e.Message + ".\nContinuing with Subject: " + subject);
 				}
 			}
 
 			// Returns null when no single user matches, so the caller may get no subject.
 			string dn = ConvertSAMtoDN(subject, "person");
 			rtssTraceSource.TraceInformation("Subject is: " + dn);
-			rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "ActiveDirectorySubjectHandler.GetSubjectId() exit");
+			rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "ActiveDirectorySubjectHandler.GetSubjectId() exit");
 			return dn;
 		}
 
 		string[] SubjectHandler.GetGroupIds()
 		{
-			rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "ActiveDirectorySubjectHandler.GetGroupIds() entry");
+			rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "ActiveDirectorySubjectHandler.GetGroupIds() entry");
 
 			WindowsIdentity id = null;
 			try
@@ -99,7 +99,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
 					}
 					catch (IdentityNotMappedException)
 					{
-						rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Group " + identityRef.Value + " has no account name.");
+						rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "Group " + identityRef.Value + " has no account name.");
 					}
 
 					if (name != null)
@@ -124,16 +124,16 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
 				rtssTraceSource.TraceInformation("No Groups found in the Windows Identity.  There are no groups.");
 			}
 
-			rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "ActiveDirectorySubjectHandler.GetGroupIds() exit");
+			rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "ActiveDirectorySubjectHandler.GetGroupIds() exit");
 			return groupDNs;
 		}
 
 		string[] SubjectHandler.GetRoles()
 		{
-			rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "ActiveDirectorySubjectHandler.GetRoles() entry");
+			rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "ActiveDirectorySubjectHandler.GetRoles() entry");
 
-			rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Active Directory Subject Handler does not support roles.");
-			rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "ActiveDirectorySubjectHandler.GetRoles() exit");
+			rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "Active Directory Subject Handler does not support roles.");
+			rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "ActiveDirectorySubjectHandler.GetRoles() exit");
 			return null;
 		}
 		
@@ -143,7 +143,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
 		/// </summary>
 		private string ConvertSAMtoDN(string samName, string ldapObjectclass)
 		{
-			rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "ActiveDirectorySubjectHandler.ConvertSAMtoDN() entry");
+			rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "ActiveDirectorySubjectHandler.ConvertSAMtoDN() entry");
 
     		string distinguishedName = null;
     		// Only the part after the first backslash is kept, since samAccountName holds no
@@ -176,11 +176,11 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
 	                } 
 				}
 
-				rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "SAM Account Name:  " + samName + " --> DN: " + distinguishedName);
+				rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "SAM Account Name:  " + samName + " --> DN: " + distinguishedName);
 			}
 			catch (Exception e)
 			{
-				rtssTraceSource.TraceEvent(TraceEventType.Error, 100, "Connection to Active Directory Failed.\n" + e.Message +"\n"+ e.StackTrace);
+				rtssTraceSource.TraceEvent(TraceEventType.Error, Resources.EVENT_ID_INIT_FAIL, "Connection to Active Directory Failed.\n" + e.Message +"\n"+ e.StackTrace);
 				// Try contacting the GC first because it takes too long for the call to timeout if
 				// it fails to connect to a DC.
 				try
@@ -211,13 +211,13 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
 				}
 				catch (Exception ex)
 				{
-					rtssTraceSource.TraceEvent(TraceEventType.Error, 100, "Connection to Active Directory Failed.\n" + ex.Message +"\n"+ ex.StackTrace);
+					rtssTraceSource.TraceEvent(TraceEventType.Error, Resources.EVENT_ID_INIT_FAIL, "Connection to Active Directory Failed.\n" + ex.Message +"\n"+ ex.StackTrace);
 					// Wraps the first, catalog exception, not the fallback one, so the inner
 					// exception describes the catalog failure.
 					throw new ActiveDirectoryServerDownException(e.Message, e);
 				}
 			}
-			rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "ActiveDirectorySubjectHandler.ConvertSAMtoDN() exit");
+			rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "ActiveDirectorySubjectHandler.ConvertSAMtoDN() exit");
 			return distinguishedName;
 		}
 

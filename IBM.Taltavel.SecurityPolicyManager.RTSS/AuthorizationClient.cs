@@ -50,9 +50,9 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
         public AuthorizationClient()
         {
             rtssTraceSource = new TraceSource("Runtime Security Services Client");
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "AuthorizationClient() entry");
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "AuthorizationClient() entry");
             this.initialize();
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "AuthorizationClient() exit");
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "AuthorizationClient() exit");
         }
 
         #endregion
@@ -61,7 +61,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
 
         private void initialize()
         {
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "AuthorizationClient.Initialize() entry");
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "AuthorizationClient.Initialize() entry");
             AuthzClientConfigSection thisSection = null;
             String endpointConfigurationName = null;
             this.doc = new XmlDocument();
@@ -167,7 +167,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
                         else
                         {
                             String error = "The specified class is not an AttributeHandler implementation";
-                            rtssTraceSource.TraceEvent(TraceEventType.Warning, 100, error);
+                            rtssTraceSource.TraceEvent(TraceEventType.Warning, Resources.EVENT_ID_INIT_FAIL, error);
                             throw new InvalidCastException(error);
                         }
                     }
@@ -197,27 +197,27 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
                 this.client = new AuthzServiceClient(endpointConfigurationName);
             }
             rtssTraceSource.TraceInformation(sb.ToString());
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Initialization of AuthzServiceClient complete");
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "AuthorizationClient.Initialize() exit");
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "Initialization of AuthzServiceClient complete");
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "AuthorizationClient.Initialize() exit");
         }
 
         public String[] GetEntitlements(String serviceName, String actionId)
         {
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "AuthorizationClient.GetEntitlements() entry");
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "AuthorizationClient.GetEntitlements() entry");
             RequestAttributes requestAttributes = new RequestAttributes();
 
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Setting action: " + actionId);
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "Setting action: " + actionId);
             requestAttributes.ActionAttributes[AuthorizationClient.ATTR_ACTION_ID] = actionId;
             
             this.evaluationContext.RequestAttributes = requestAttributes;
             String[] entitlements = this.ProcessEntitlementsResponse(this.getEntitlements(serviceName, this.evaluationContext, null));
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "AuthorizationClient.GetEntitlements() exit");
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "AuthorizationClient.GetEntitlements() exit");
             return entitlements;
         }
 
         private String[] ProcessEntitlementsResponse(EntitlementResponseType entitlementResponseType)
         {
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "AuthorizationClient.ProcessEntitlementsResponse() entry");
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "AuthorizationClient.ProcessEntitlementsResponse() entry");
             // A null response or a null Entitlement array yields an empty array, never null.
             String[] entitlements = new String[0];
             if (entitlementResponseType != null)
@@ -234,28 +234,28 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
                         // throws at this point.
                         entitlements[i] = e[i].Resource.Attribute[0].AttributeValue[0].InnerText;
                     }
-                    rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Entitlements found -" + String.Join("\n\t", entitlements));
+                    rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "Entitlements found -" + String.Join("\n\t", entitlements));
                 }
                 else
                 {
-                    rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "No Entitlements found.");
+                    rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "No Entitlements found.");
                 }
             }
             else
             {
-                rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Entitlements response was null.");
+                rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "Entitlements response was null.");
             }
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "AuthorizationClient.ProcessEntitlementsResponse() exit");
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "AuthorizationClient.ProcessEntitlementsResponse() exit");
             return entitlements;
         }
 
         private EntitlementResponseType getEntitlements(String serviceName, EvaluationContext context, XmlElement resourceContent)
         {
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "AuthorizationClient.getEntitlements() entry");
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "AuthorizationClient.getEntitlements() entry");
             EntitlementRequestType request = new EntitlementRequestType();
 
             AttributeDesignatorsType designators = new AttributeDesignatorsType();
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Adding Resource attribute designator");
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "Adding Resource attribute designator");
             AttributeDesignatorType resourceDesignator = new AttributeDesignatorType();
             resourceDesignator.AttributeId = AuthorizationClient.ATTR_RESOURCE_ID;
             resourceDesignator.DataType = AuthorizationClient.DATA_TYPE_STRING;
@@ -264,17 +264,17 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
             designators.ResourceAttributeDesignator = new AttributeDesignatorType[1]{resourceDesignator};
             request.AttributeDesignators = designators;
 
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Adding Decision: Permit");
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "Adding Decision: Permit");
             request.Decision = DecisionType.Permit;
 
             RequestType requestType = new RequestType();
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Adding Subject attributes");
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "Adding Subject attributes");
             // Resource attributes are left out of an entitlement request, because the resources
             // are what the service returns.
             serializeSubjectAttributes(context, requestType);
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Adding Action attributes");
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "Adding Action attributes");
             serializeActionAttributes(context, requestType);
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Adding Environment attributes");
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "Adding Environment attributes");
             serializeEnvironmentAttributes(context, requestType, serviceName);
 
             request.Request = requestType;
@@ -285,29 +285,29 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
                 //
                 // Attempt to evaluate the entitlements
                 //
-                rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Connecting to IBM Taltavel Security Policy Manager Runtime Security Services to Evaluate Entitlements");
+                rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "Connecting to IBM Taltavel Security Policy Manager Runtime Security Services to Evaluate Entitlements");
                 responseType = this.client.EvaluateEntitlements(request);
-                rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Connection complete");
+                rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "Connection complete");
             }
             catch (System.ServiceModel.FaultException fault)
             {
-                rtssTraceSource.TraceEvent(TraceEventType.Error, 100, "Error in connecting to IBM Taltavel Security Policy Manager Runtime Security Services.\n" + fault.Message + "\n" + fault.StackTrace);
+                rtssTraceSource.TraceEvent(TraceEventType.Error, Resources.EVENT_ID_INIT_FAIL, "Error in connecting to IBM Taltavel Security Policy Manager Runtime Security Services.\n" + fault.Message + "\n" + fault.StackTrace);
                 // Only service faults are wrapped. Communication and timeout exceptions from the
                 // proxy propagate unchanged.
                 throw new System.Exception("Error in connecting to IBM Taltavel Security Policy Manager Runtime Security Services", fault);
             }
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "AuthorizationClient.getEntitlements() exit");
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "AuthorizationClient.getEntitlements() exit");
             return responseType;
         }
 
         public bool IsAccessAllowed(String serviceName, String resourceId, String actionId)
         {
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "AuthorizationClient.IsAccessAllowed() entry");
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "AuthorizationClient.IsAccessAllowed() entry");
             RequestAttributes requestAttributes = new RequestAttributes();
 
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Setting resource: " + resourceId);
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "Setting resource: " + resourceId);
             requestAttributes.ResourceAttributes[AuthorizationClient.ATTR_RESOURCE_ID] = resourceId;
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Setting action: " + actionId);
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "Setting action: " + actionId);
             requestAttributes.ActionAttributes[AuthorizationClient.ATTR_ACTION_ID] = actionId;
             
             // Request attributes are stored on the shared evaluation context, so concurrent calls
@@ -315,42 +315,42 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
             // serialization.
             this.evaluationContext.RequestAttributes = requestAttributes;
             bool allowed = this.isAccessAllowed(serviceName, this.evaluationContext, null);
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "AuthorizationClient.IsAccessAllowed() exit");
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "AuthorizationClient.IsAccessAllowed() exit");
             return allowed;
         }
 
         public bool IsAccessAllowed(String serviceName, String resourceId, String actionId, RequestAttributes attributes)
         {
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "AuthorizationClient.IsAccessAllowed() entry");
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Setting resource: " + resourceId);
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "AuthorizationClient.IsAccessAllowed() entry");
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "Setting resource: " + resourceId);
             // The caller's RequestAttributes object is modified: its resource-id and action-id
             // entries are overwritten with these arguments.
             attributes.ResourceAttributes[AuthorizationClient.ATTR_RESOURCE_ID] = resourceId;
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Setting action: " + actionId);
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "Setting action: " + actionId);
             attributes.ActionAttributes[AuthorizationClient.ATTR_ACTION_ID] = actionId;
 
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Setting request attributes");
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "Setting request attributes");
             this.evaluationContext.RequestAttributes = attributes;
             bool allowed = this.isAccessAllowed(serviceName, this.evaluationContext, null);
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "AuthorizationClient.IsAccessAllowed() exit");
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "AuthorizationClient.IsAccessAllowed() exit");
             return allowed;
         }
 
         public bool IsAccessAllowed(String serviceName, Uri resourceId, Uri actionId)
         {
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "AuthorizationClient.IsAccessAllowed() entry");
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "AuthorizationClient.IsAccessAllowed() entry");
             RequestAttributes requestAttributes = new RequestAttributes();
 
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Setting resource: " + resourceId);
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "Setting resource: " + resourceId);
             // Uri values are kept as Uri so that getDataType tags them as anyURI instead of
             // string.
             requestAttributes.ResourceAttributes[AuthorizationClient.ATTR_RESOURCE_ID] = resourceId;
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Setting action: " + actionId);
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "Setting action: " + actionId);
             requestAttributes.ActionAttributes[AuthorizationClient.ATTR_ACTION_ID] = actionId;
 
             this.evaluationContext.RequestAttributes = requestAttributes;
             bool allowed = this.isAccessAllowed(serviceName, this.evaluationContext, null);
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "AuthorizationClient.IsAccessAllowed() exit");
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "AuthorizationClient.IsAccessAllowed() exit");
             return allowed;
         }
 
@@ -358,30 +358,30 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
         {
             RequestAttributes requestAttributes = new RequestAttributes();
 
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Setting resource: " + resourceId);
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "Setting resource: " + resourceId);
             requestAttributes.ResourceAttributes[AuthorizationClient.ATTR_RESOURCE_ID] = resourceId;
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Setting action: " + actionId);
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "Setting action: " + actionId);
             requestAttributes.ActionAttributes[AuthorizationClient.ATTR_ACTION_ID] = actionId;
 
             this.evaluationContext.RequestAttributes = requestAttributes;
             bool allowed = this.isAccessAllowed(serviceName, this.evaluationContext, resourceContent);
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "AuthorizationClient.IsAccessAllowed() exit");
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "AuthorizationClient.IsAccessAllowed() exit");
             return allowed;
         }
 
         private bool isAccessAllowed(String serviceName, EvaluationContext context, XmlElement resourceContent)
         {
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "AuthorizationClient.isAccessAllowed() entry");
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "AuthorizationClient.isAccessAllowed() entry");
             bool allowAccess = false;
 
             RequestType request = new RequestType();
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Setting Subject attributes");
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "Setting Subject attributes");
             serializeSubjectAttributes(context, request);
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Setting Resource attributes");
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "Setting Resource attributes");
             serializeResourceAttributes(context, request, resourceContent);
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Setting Action attributes");
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "Setting Action attributes");
             serializeActionAttributes(context, request);
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Setting Environment attributes");
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "Setting Environment attributes");
             serializeEnvironmentAttributes(context, request, serviceName);
 
             try
@@ -391,10 +391,10 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
                 //
                 if (aznCache == null)
                 {
-                    rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Not using Authorization Cache");
-                    rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Connecting to IBM Taltavel Security Policy Manager Runtime Security Services for Authorization");
+                    rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "Not using Authorization Cache");
+                    rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "Connecting to IBM Taltavel Security Policy Manager Runtime Security Services for Authorization");
                     ResultType[] results = this.client.EvaluateXACML(request);
-                    rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Connection complete");
+                    rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "Connection complete");
                     // Only the first result is read. Any decision other than Permit, including
                     // Deny, NotApplicable and Indeterminate, counts as refusal. An empty result
                     // array throws IndexOutOfRangeException here.
@@ -406,7 +406,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
                 //
                 else
                 {
-                    rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Using Authorization Cache");
+                    rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "Using Authorization Cache");
 
                     //
                     // If the cache is too old, clear it.
@@ -415,14 +415,14 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
                     {
                         lock (aznCache.SyncRoot)
                         {
-                            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Authorization Cache expired.  Clearing.");
+                            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "Authorization Cache expired.  Clearing.");
                             aznCache.Clear();
                             aznCacheCreated = DateTime.Now;
-                            rtssTraceSource.TraceEvent(TraceEventType.Information, 0, "Authorization Cache cleared.  Caching requests after: "+ aznCacheCreated);
+                            rtssTraceSource.TraceEvent(TraceEventType.Information, Resources.EVENT_ID_NORMAL, "Authorization Cache cleared.  Caching requests after: "+ aznCacheCreated);
                         }
                     }
 
-                    rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Checking Authorization Cache for decision for hashcode: " + SerializeRequestType.GetHashCode(request));
+                    rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "Checking Authorization Cache for decision for hashcode: " + SerializeRequestType.GetHashCode(request));
                     //
                     // If the cache already has a decision for this request, return it.
                     //
@@ -432,16 +432,16 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
                         // or not-Permit without contacting the service, and the result reflects
                         // whatever the service answered when the entry was added.
                         allowAccess = (bool)aznCache[SerializeRequestType.GetHashCode(request)];
-                        rtssTraceSource.TraceEvent(TraceEventType.Information, 0, "Authorization Cache found matching hascode: "+SerializeRequestType.GetHashCode(request)+".  Result: "+allowAccess);
+                        rtssTraceSource.TraceEvent(TraceEventType.Information, Resources.EVENT_ID_NORMAL, "Authorization Cache found matching hascode: "+SerializeRequestType.GetHashCode(request)+".  Result: "+allowAccess);
                     }
                     //
                     // Otherwise, call the PDP and check the decision, adding it to the cache.
                     //
                     else
                     {
-                        rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Connecting to IBM Taltavel Security Policy Manager Runtime Security Services for Authorization");
+                        rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "Connecting to IBM Taltavel Security Policy Manager Runtime Security Services for Authorization");
                         ResultType[] results = this.client.EvaluateXACML(request);
-                        rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Connection complete");
+                        rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "Connection complete");
                         allowAccess = results[0].Decision.Equals(DecisionType.Permit);
 
                         // Writers take the SyncRoot lock. The lookup above runs outside it, so
@@ -449,7 +449,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
                         // check; the later decision replaces it.
                         lock (aznCache.SyncRoot)
                         {
-                            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Adding decision to Authorization Cache for hashcode: " + SerializeRequestType.GetHashCode(request));
+                            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "Adding decision to Authorization Cache for hashcode: " + SerializeRequestType.GetHashCode(request));
                             aznCache[SerializeRequestType.GetHashCode(request)] = allowAccess;
                         }
                     }
@@ -457,10 +457,10 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
             }
             catch (System.ServiceModel.FaultException fault)
             {
-                rtssTraceSource.TraceEvent(TraceEventType.Error, 100, "Error in connecting to IBM Taltavel Security Policy Manager Runtime Security Services.\n" + fault.Message + "\n" + fault.StackTrace);
+                rtssTraceSource.TraceEvent(TraceEventType.Error, Resources.EVENT_ID_INIT_FAIL, "Error in connecting to IBM Taltavel Security Policy Manager Runtime Security Services.\n" + fault.Message + "\n" + fault.StackTrace);
                 throw new System.Exception("Error in connecting to IBM Taltavel Security Policy Manager Runtime Security Services", fault);
             }
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "AuthorizationClient.isAccessAllowed() exit");
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "AuthorizationClient.isAccessAllowed() exit");
             return allowAccess;
         }
         
@@ -478,10 +478,10 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
 
         private void serializeSubjectAttributes(EvaluationContext context, RequestType request)
         {
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "AuthorizationClient.serializeSubjectAttributes() entry");
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "AuthorizationClient.serializeSubjectAttributes() entry");
             List<AttributeType> newList = new List<AttributeType>();
             SubjectHandler subjectHandler = context.SubjectHandler;
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Getting Subject attributes from handler.");
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "Getting Subject attributes from handler.");
 
             if (subjectHandler != null)
             {
@@ -498,7 +498,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
                     }
                     catch (Exception e) when (e is System.Security.Cryptography.CryptographicException || e is FormatException)
                     {
-                        rtssTraceSource.TraceEvent(TraceEventType.Error, 210, "Invalid X500 Distinguished Name: " + subjectId + "\n" + e.Message);
+                        rtssTraceSource.TraceEvent(TraceEventType.Error, Resources.EVENT_ID_INPUT_ERROR, "Invalid X500 Distinguished Name: " + subjectId + "\n" + e.Message);
                     }
                 }
 
@@ -518,7 +518,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
                         }
                         catch (Exception e) when (e is System.Security.Cryptography.CryptographicException || e is FormatException)
                         {
-                            rtssTraceSource.TraceEvent(TraceEventType.Error, 210, "Invalid X500 Distinguished Name: " + group + "\n" + e.Message);
+                            rtssTraceSource.TraceEvent(TraceEventType.Error, Resources.EVENT_ID_INPUT_ERROR, "Invalid X500 Distinguished Name: " + group + "\n" + e.Message);
                         }
                     }
                 }
@@ -536,30 +536,30 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
             }
             else
             {
-                rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Subject Handler was null.");
+                rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "Subject Handler was null.");
             }
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Getting Subject attributes from Context.");
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "Getting Subject attributes from Context.");
             // Attributes from configured handlers and the request are appended after the
             // handler-supplied subject id, groups and roles.
             this.getAttributesForSection(context, EvaluationContext.Section.Subject, newList);
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Creating Subject XACML.");
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "Creating Subject XACML.");
             SubjectType subjectType = new SubjectType();
             subjectType.SubjectCategory = "urn:oasis:names:tc:xacml:1.0:subject-category:access-subject";
             subjectType.Attribute = newList.ToArray();
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Adding Subject XACML to the request.");
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "Adding Subject XACML to the request.");
             // The request always contains exactly one access-subject, even when it has no
             // attributes.
             request.Subject = new SubjectType[] { subjectType };
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "AuthorizationClient.serializeSubjectAttributes() exit");
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "AuthorizationClient.serializeSubjectAttributes() exit");
         }
 
         private void serializeResourceAttributes(EvaluationContext context, RequestType request, XmlElement resourceContent)
         {
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "AuthorizationClient.serializeResourceAttributes() entry");
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "AuthorizationClient.serializeResourceAttributes() entry");
             List<AttributeType> newList = new List<AttributeType>();
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Getting Resource attributes from Context.");
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "Getting Resource attributes from Context.");
             this.getAttributesForSection(context, EvaluationContext.Section.Resource, newList);
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Creating Resource XACML.");
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "Creating Resource XACML.");
             ResourceType resourceType = new ResourceType();
             resourceType.Attribute = newList.ToArray();
             if (resourceContent != null)
@@ -571,38 +571,38 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
                 resourceContentElement.AppendChild(this.doc.ImportNode(resourceContent, true));
                 resourceType.ResourceContent = resourceContentElement;
             }
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Adding Resource XACML to the request.");
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "Adding Resource XACML to the request.");
             request.Resource = new ResourceType[] { resourceType };
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "AuthorizationClient.serializeResourceAttributes() exit");
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "AuthorizationClient.serializeResourceAttributes() exit");
         }
 
         private void serializeActionAttributes(EvaluationContext context, RequestType request)
         {
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "AuthorizationClient.serializeActionAttributes() entry");
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "AuthorizationClient.serializeActionAttributes() entry");
             List<AttributeType> newList = new List<AttributeType>();
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Getting Action attributes from Context.");
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Creating Action XACML.");
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "Getting Action attributes from Context.");
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "Creating Action XACML.");
             this.getAttributesForSection(context, EvaluationContext.Section.Action, newList);
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Adding Action XACML to the request.");
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "Adding Action XACML to the request.");
             request.Action = newList.ToArray();
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "AuthorizationClient.serializeActionAttributes() exit");
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "AuthorizationClient.serializeActionAttributes() exit");
         }
 
         private void serializeEnvironmentAttributes(EvaluationContext context, RequestType request, String serviceName)
         {
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "AuthorizationClient.serializeEnvironmentAttributes() entry");
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "AuthorizationClient.serializeEnvironmentAttributes() entry");
             List<AttributeType> newList = new List<AttributeType>();
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Creating Environment XACML.");
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "Creating Environment XACML.");
             // The service name travels as an environment attribute named ContextId with a fixed
             // issuer. It is always the first environment attribute.
             AttributeType a = this.createAttribute("ContextId", AuthorizationClient.DATA_TYPE_STRING, "http://security.taltavel.ibm.com/policy/distribution", serviceName);
             newList.Add(a);
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Getting Environment attributes from Context.");
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Creating Environment XACML.");
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "Getting Environment attributes from Context.");
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "Creating Environment XACML.");
             this.getAttributesForSection(context, EvaluationContext.Section.Environment, newList);
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Adding Environment XACML to the request.");
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "Adding Environment XACML to the request.");
             request.Environment = newList.ToArray();
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "AuthorizationClient.serializeEnvironmentAttributes() exit");
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "AuthorizationClient.serializeEnvironmentAttributes() exit");
         }
 
         private void getAttributesForSection(EvaluationContext context, EvaluationContext.Section thisSection, List<AttributeType> attributeList)

@@ -20,7 +20,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
 		public HTTPHeaderResourceHandler(string[] httpHeaders)
 		{
 			rtssTraceSource = new TraceSource("Runtime Security Services Client");
-			rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "HTTPHeaderResourceHandler() entry");
+			rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "HTTPHeaderResourceHandler() entry");
 			StringBuilder configLog = new StringBuilder();
 			configLog.Append("HTTP Header Resource Handler configuration\n");
 			// The array is kept by reference; a null array throws in the loop below.
@@ -31,7 +31,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
 				configLog.Append("\t" + httpHeader + "\n");
 			}
 			rtssTraceSource.TraceInformation(configLog.ToString());
-			rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "HTTPHeaderResourceHandler() exit");
+			rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "HTTPHeaderResourceHandler() exit");
 		}
 
         public string GetIssuer()
@@ -46,7 +46,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
 
         public object[] GetAttributeValues(string attributeId, EvaluationContext context)
 		{
-			rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "HTTPHeaderResourceHandler.GetAttributeValues() entry");
+			rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "HTTPHeaderResourceHandler.GetAttributeValues() entry");
 			string httpHeader = null;
 
 			try
@@ -65,7 +65,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
 				rtssTraceSource.TraceInformation("Error getting " + attributeId + ":\n" + ex.Message);
 			}
 
-			rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "HTTPHeaderResourceHandler.GetAttributeValues() exit");
+			rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "HTTPHeaderResourceHandler.GetAttributeValues() exit");
 
 			// Always one element, which is null when the header is absent or could not be read.
 			return new String[] { httpHeader };

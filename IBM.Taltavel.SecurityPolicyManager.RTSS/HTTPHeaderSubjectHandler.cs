@@ -39,7 +39,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
             string httpGroupHeaderName, string groupDNPrefix, string groupDNSuffix)
         {
             rtssTraceSource = new TraceSource("Runtime Security Services Client");
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0,
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL,
                 "HTTPHeaderSubjectHandler() entry");
 
             if (string.IsNullOrEmpty(httpUserHeaderName))
@@ -82,7 +82,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
             }
             rtssTraceSource.TraceInformation(configLog.ToString());
 
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0,
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL,
                "HTTPHeaderSubjectHandler() exit");
         }
 
@@ -92,7 +92,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
         /// <returns>The Subject identifier.</returns>
         string SubjectHandler.GetSubjectId()
         {
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0,
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL,
                "HTTPHeaderSubjectHandler.GetSubjectId() entry");
 
             string subjectDN = null;
@@ -108,7 +108,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
                     if (!string.IsNullOrEmpty(_userDNPrefix) ||
                         !string.IsNullOrEmpty(_userDNSuffix))
                     {
-                        rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0,
+                        rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL,
                            "Adding Subject prefix and suffix");
                         subjectDN = _userDNPrefix + subjectDN + _userDNSuffix;
                     }
@@ -123,7 +123,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
                     "Continuing with current identity as Subject: " + subjectDN);
             }
 
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0,
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL,
                "HTTPHeaderSubjectHandler.GetSubjectId() exit");
 
             return subjectDN;
@@ -136,7 +136,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
         /// <returns>The Subject group identifiers.</returns>
         string[] SubjectHandler.GetGroupIds()
         {
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0,
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL,
                "HTTPHeaderSubjectHandler.GetGroupIds() entry");
 
             string[] groupNames = null;
@@ -166,7 +166,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
                         if (!string.IsNullOrEmpty(_groupDNPrefix) ||
                             !string.IsNullOrEmpty(_groupDNSuffix))
                         {
-                            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0,
+                            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL,
                                "Adding Group prefix and suffix");
                             for (int i = 0; i < groupNames.Length; i++)
                             {
@@ -194,7 +194,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
                         ("Error getting Groups:\n" + e.Message);
                 }
             }
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0,
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL,
                "HTTPHeaderSubjectHandler.GetGroupIds() exit");
 
             return groupNames;
@@ -202,11 +202,11 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
 
         string[] SubjectHandler.GetRoles()
         {
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0,
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL,
               "HTTPHeaderSubjectHandler.GetRoles() entry");
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0,
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL,
                "HTTP Header Subject Handler does not support roles.");
-            rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0,
+            rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL,
                "HTTPHeaderSubjectHandler.GetRoles() exit");
             return null;
         }

@@ -15,35 +15,35 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
 		public WindowsLocalSubjectHandler()
         {
 			rtssTraceSource = new TraceSource("Runtime Security Services Client");
-			rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "WindowsLocalSubjectHandler() entry");
-			rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "WindowsLocalSubjectHandler() exit");
+			rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "WindowsLocalSubjectHandler() entry");
+			rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "WindowsLocalSubjectHandler() exit");
         }
 
 		string SubjectHandler.GetSubjectId()
 		{
-			rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "WindowsLocalSubjectHandler.GetSubjectId() entry");
+			rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "WindowsLocalSubjectHandler.GetSubjectId() entry");
 			string subject = null;
 
 			// An unauthenticated identity gives a null subject instead of an empty or anonymous
 			// name.
 			if (Thread.CurrentPrincipal.Identity.IsAuthenticated)
 			{
-				rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Getting Subject from current Identity.");
+				rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "Getting Subject from current Identity.");
 				subject = Thread.CurrentPrincipal.Identity.Name;
 			}
 			else
 			{
-				rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Current Identity is unauthenticated.  Ignoring Subject.");
+				rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "Current Identity is unauthenticated.  Ignoring Subject.");
 			}
 
 			rtssTraceSource.TraceInformation("Subject is: " + subject);
-			rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "WindowsLocalSubjectHandler.GetSubjectId() exit");
+			rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "WindowsLocalSubjectHandler.GetSubjectId() exit");
 			return subject;
 		}
 
 		string[] SubjectHandler.GetGroupIds()
 		{
-			rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "WindowsLocalSubjectHandler.GetGroupIds() entry");
+			rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "WindowsLocalSubjectHandler.GetGroupIds() entry");
 			IIdentity id = Thread.CurrentPrincipal.Identity;
 			string[] groups = null;
 
@@ -51,7 +51,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
 			// list.
 			if (id is WindowsIdentity)
 			{
-				rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Getting Groups from current Identity.");
+				rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "Getting Groups from current Identity.");
 				WindowsIdentity current = (WindowsIdentity)Thread.CurrentPrincipal.Identity;
 				IdentityReferenceCollection irc = current.Groups;
 				List<string> localGroups = new List<string>();
@@ -68,7 +68,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
 						}
 						catch (IdentityNotMappedException)
 						{
-							rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Group " + ir.Value + " has no account name.");
+							rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "Group " + ir.Value + " has no account name.");
 						}
 
 						if (name != null)
@@ -82,7 +82,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
 			}
 			else
 			{
-				rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Current Identity is not a Windows Identity");
+				rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "Current Identity is not a Windows Identity");
 			}
 
 			if (groups != null)
@@ -101,7 +101,7 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
 				rtssTraceSource.TraceInformation("Groups were null.");
 			}
 			
-			rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "WindowsLocalSubjectHandler.GetGroupIds() exit");
+			rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "WindowsLocalSubjectHandler.GetGroupIds() exit");
 			// Null means no Windows identity or no group collection; an empty array means a
 			// Windows identity with no groups.
 			return groups;
@@ -109,10 +109,10 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
 
 		string[] SubjectHandler.GetRoles()
 		{
-			rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "WindowsLocalSubjectHandler.GetRoles() entry");
+			rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "WindowsLocalSubjectHandler.GetRoles() entry");
 
-			rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Windows Local Subject Handler does not support roles.");
-			rtssTraceSource.TraceEvent(TraceEventType.Verbose, 0, "WindowsLocalSubjectHandler.GetRoles() exit");
+			rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "Windows Local Subject Handler does not support roles.");
+			rtssTraceSource.TraceEvent(TraceEventType.Verbose, Resources.EVENT_ID_NORMAL, "WindowsLocalSubjectHandler.GetRoles() exit");
 			return null;
 		}
 	}
