@@ -86,7 +86,12 @@ namespace IBM.Taltavel.SecurityPolicyManager.RTSS
 	public const string ASSEMBLY_INFO_PRODUCT = "IBM Taltavel Security Policy Manager";
 
 	// Following Constants are for Event Log purpose.
-	public const string EVENTLOG_SOURCE_RTSS = "Runtime Security Services Client";	public const string EVENTLOG_LOGNAME	= "Taltavel Security Policy Manager";	public const int EVENT_ID_INPUT_ERROR = 210;	public const int EVENT_ID_NOT_SUPPORTED = 220;	public const int EVENT_ID_INIT_FAIL = 100;	public const int EVENT_ID_NORMAL = 0;
+	public const string EVENTLOG_SOURCE_RTSS = "Runtime Security Services Client";
+	public const string EVENTLOG_LOGNAME	= "Taltavel Security Policy Manager";
+	public const int EVENT_ID_INPUT_ERROR = 210;
+	public const int EVENT_ID_NOT_SUPPORTED = 220;
+	public const int EVENT_ID_INIT_FAIL = 100;
+	public const int EVENT_ID_NORMAL = 0;
 		
 	}
 
